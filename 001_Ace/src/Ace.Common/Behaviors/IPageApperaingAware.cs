@@ -1,0 +1,8 @@
+namespace Ace.Common.Behaviors
+{
+	public interface IPageApperaingAware
+	{
+		void OnPageAppearing();
+		void OnPageDisappearing();
+	}
+}

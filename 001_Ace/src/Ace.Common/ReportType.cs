@@ -1,0 +1,8 @@
+namespace Ace.Common
+{
+	public enum ReportType
+	{
+		Install,
+		Replace
+	}
+}

@@ -1,0 +1,11 @@
+namespace Ace.Common.TableView
+{
+	/// <summary>
+	/// Enum for alignment contained in table view
+	/// </summary>
+	public enum AceTableViewContentAlignment
+	{
+		Default,
+		Center
+	}
+}

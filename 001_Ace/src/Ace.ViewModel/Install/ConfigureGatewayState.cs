@@ -1,0 +1,9 @@
+namespace Ace.ViewModel.Install
+{
+	public enum ConfigureGatewayState
+	{
+		None,
+		Complete,
+		NotAvailable
+	}
+}

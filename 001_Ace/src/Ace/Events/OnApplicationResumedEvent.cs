@@ -1,0 +1,8 @@
+using Prism.Events;
+
+namespace Ace
+{
+    public class OnApplicationResumedEvent: PubSubEvent
+    {
+    }
+}

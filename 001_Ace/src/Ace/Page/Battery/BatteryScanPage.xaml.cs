@@ -1,0 +1,19 @@
+using Ace.Common;
+using Ace.Entity;
+using Ace.Manager;
+using Ace.Page.Common;
+using Ace.Payload.Battery;
+using FormsUtils;
+using Prism.Events;
+using Prism.Unity;
+using Xamarin.Forms;
+
+namespace Ace.Page.Battery
+{
+    public class BatteryScanPage : Common.ScanPage
+    {
+        public BatteryScanPage() : base()
+        {
+        }
+    }
+}

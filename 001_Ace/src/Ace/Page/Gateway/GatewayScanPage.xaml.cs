@@ -1,0 +1,19 @@
+using Ace.Common;
+using Ace.Entity;
+using Ace.Manager;
+using Ace.Page.Common;
+using Ace.Payload.Gateway;
+using Prism.Events;
+using Prism.Unity;
+using Xamarin.Forms;
+
+namespace Ace.Page.Gateway
+{
+    public class GatewayScanPage : ScanPage
+    {
+        public GatewayScanPage() : base()
+        {
+            Title = "Scan Gateway";
+        }
+    }
+}

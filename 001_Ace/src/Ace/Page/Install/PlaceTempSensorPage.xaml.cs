@@ -1,0 +1,14 @@
+using Ace.Common;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Ace.Page.Install
+{
+    public partial class PlaceTempSensorPage : AceContentPage
+    {
+        public PlaceTempSensorPage()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using Ace.Common;
+using Ace.Payload.Battery;
+using Xamarin.Forms;
+
+namespace Ace.Page.Replace
+{
+	public partial class ReplaceBatteriesPage : AceContentPage
+	{
+		public ReplaceBatteriesPage ()
+		{
+			InitializeComponent ();
+		}
+	}
+}

@@ -1,0 +1,16 @@
+using Ace.Payload.Common;
+using Prism.Unity;
+using Xamarin.Forms;
+
+namespace Ace.Page.Start
+{
+    public partial class StartPage : ContentPage
+    {
+        public StartPage()
+        {
+            InitializeComponent();
+
+            NavigationPage.SetBackButtonTitle(this, "BACK");
+        }
+    }
+}

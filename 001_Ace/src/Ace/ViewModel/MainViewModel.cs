@@ -1,0 +1,12 @@
+using Prism.Mvvm;
+using Prism.Navigation;
+
+namespace Ace.ViewModel
+{
+    public class MainViewModel : BindableBase
+    {
+		public MainViewModel()
+		{
+		}
+	}
+}

@@ -1,0 +1,34 @@
+using System;
+using System.IO;
+using Ace.Common.FileSystem;
+using Xamarin.Forms;
+
+namespace Ace.Common
+{
+    public static class ImageHelper
+    {
+        public static string PhotoLocalFilename(Guid pictureId)
+        {
+            return $"{pictureId}.jpg";
+        }
+
+        public static ImageSource GetPhotoImageSource(Guid id)
+        {
+            var fileSystem = DependencyService.Get<IFileSystem>();
+            if (fileSystem == null)
+                return null;
+
+            return ImageSource.FromStream(() =>
+            {
+                var stream = fileSystem.OpenFile(PhotoLocalFilename(id), StorageLocation.Documents, FileMode.Read);
+                return stream;
+            });
+        }
+
+        public static Stream GetPhotoStream(Guid id)
+        {
+            return DependencyService.Get<IFileSystem>()?.OpenFile(PhotoLocalFilename(id), StorageLocation.Documents,
+                FileMode.Read);
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace Ace.Common.TabbedPage
+{
+    public class AceTabbedPage : global::Xamarin.Forms.TabbedPage
+    {
+        public AceTabbedPage()
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Ace.Model
+{
+    public interface IPictureDictionaryModel
+	{
+		Dictionary<string,Picture> Pictures { get; }
+	}
+}

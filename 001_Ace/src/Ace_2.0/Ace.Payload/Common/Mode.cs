@@ -1,0 +1,10 @@
+namespace Ace.Payload.Common
+{
+	public enum Mode
+	{
+		Install,
+		Replace,
+		Report,
+		ConfigureModem
+	}
+}

@@ -1,0 +1,9 @@
+namespace Ace.ViewModel
+{
+	public enum StatusTypes
+	{
+		Default,
+		Wrong,
+		Correct
+	}
+}

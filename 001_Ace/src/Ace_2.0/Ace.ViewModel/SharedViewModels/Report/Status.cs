@@ -1,0 +1,10 @@
+namespace Ace.ViewModel.Report
+{
+	public enum Status
+	{
+		InProgress,
+		Complete,
+		Error,
+		NoConnection
+	}
+}

@@ -1,0 +1,7 @@
+namespace Ace.Common.Behaviors
+{
+	internal interface INavigationPopAware
+	{
+		void PagePopped();
+	}
+}

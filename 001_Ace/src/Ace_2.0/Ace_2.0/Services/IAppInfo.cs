@@ -1,0 +1,10 @@
+using System;
+
+namespace Ace.Api.Services
+{
+	public interface IAppInfo
+	{
+		string Version { get; }
+		string Build { get; }
+	}
+}

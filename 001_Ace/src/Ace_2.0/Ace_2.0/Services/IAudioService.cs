@@ -1,0 +1,9 @@
+namespace Ace.Api
+{
+	public interface IAudioService
+	{
+		void PlayCorrectSound();
+
+		void PlayWrongSound();
+	}
+}

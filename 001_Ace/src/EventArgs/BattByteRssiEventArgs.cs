@@ -1,0 +1,17 @@
+using System;
+
+namespace Ace.EventArgs
+{
+    class BattByteRssiEventArgs : System.EventArgs
+    {
+        public BattByteRssiEventArgs(Guid id, int rssi)
+        {
+            this.Id = id;
+            this.Rssi = rssi;
+        }
+
+        public Guid Id { get; private set; }
+
+        public int Rssi { get; private set; }
+    }
+}

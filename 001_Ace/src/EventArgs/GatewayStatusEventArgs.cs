@@ -1,0 +1,16 @@
+using System;
+using System.Collections.Generic;
+using Ace.Ble.Gateway;
+
+namespace Ace.EventArgs
+{
+    public class GatewayStatusEventArgs : System.EventArgs
+    {
+        public GatewayStatusEventArgs(List<BattByteStatus> battBytes)
+        {
+            BattBytes = battBytes;
+        }
+
+        public List<BattByteStatus> BattBytes { get; }
+    }
+}

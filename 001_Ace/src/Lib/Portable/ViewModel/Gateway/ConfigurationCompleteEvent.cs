@@ -1,0 +1,9 @@
+using System;
+using System.Collections.Generic;
+using Ace.Model;
+using Prism.Events;
+
+namespace Ace.ViewModel.Gateway
+{
+    public class ConfigurationCompleteEvent : PubSubEvent<Tuple<bool, List<Battery>>> { }
+}

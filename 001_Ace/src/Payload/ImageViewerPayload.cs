@@ -1,0 +1,19 @@
+namespace Ace.Payload
+{
+    public class ImageViewerPayload : Payload
+    {
+        public ImageViewerPayload(string imageName)
+        {
+            ImageName = imageName;
+        }
+
+        public ImageViewerPayload(bool isLocalResource, string imageName) : this(imageName)
+        {
+            IsLocalResource = isLocalResource;
+        }
+
+        public bool IsLocalResource { get; }
+
+        public string ImageName { get; }
+    }
+}

@@ -1,0 +1,17 @@
+using Ace.Page.Common;
+using Ace.Payload.Common;
+using Prism.Unity;
+using Xamarin.Forms;
+
+namespace Ace.Page.Start.Droid
+{
+    public partial class StartPage : ContentPage
+    {
+        public StartPage()
+        {
+            InitializeComponent();
+
+            NavigationPage.SetBackButtonTitle(this, "BACK");
+        }
+    }
+}

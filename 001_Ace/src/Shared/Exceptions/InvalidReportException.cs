@@ -1,0 +1,9 @@
+using System;
+
+namespace Ace.Api.Services
+{
+  public class InvalidReportException : Exception
+  {
+    public InvalidReportException(string message) : base(message) { }
+  }
+}

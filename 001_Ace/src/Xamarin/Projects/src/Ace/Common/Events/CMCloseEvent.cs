@@ -1,0 +1,8 @@
+using Prism.Events;
+
+namespace Ace.Common.Events
+{
+    public class CMCloseEvent : PubSubEvent
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace Ace.Ble.Gateway.Packet
+{
+    public class CommitPacket : Packet
+    {
+        public CommitPacket()
+        {
+            Type = "battbytes_commit";
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+using System.Threading.Tasks;
+
+namespace Ace.Ble
+{
+    public interface IState : IDisposable
+    {
+        Task Execute();
+    }
+}

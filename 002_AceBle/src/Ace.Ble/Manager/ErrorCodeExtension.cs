@@ -1,0 +1,13 @@
+using Ace.Ble.Gateway;
+using System;
+
+namespace Ace.Ble.Manager
+{
+    public static class ErrorCodeExtension
+    {
+        public static Tuple<Type, int> ToError(this ErrorCode errorCode)
+        {
+            return new Tuple<Type, int>(typeof(ErrorCode), (int)errorCode);
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Ace.Ble.Operation.Gateway
+{
+    public enum ModemConfigurationState
+    {
+        None,
+        SetModemConfiguration,
+        GetModemConfiguration,
+        Complete,
+    }  
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Ace.Ble.Operation.Gateway
+{
+    public interface IGatewayOperation<T>
+    {
+        IObservable<T> Create();
+    }
+}

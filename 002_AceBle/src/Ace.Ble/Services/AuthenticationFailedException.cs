@@ -1,0 +1,11 @@
+using System;
+
+namespace Ace.Ble.Services
+{
+    public class AuthenticationFailedException : Exception
+    {
+        public AuthenticationFailedException()
+        {
+        }
+    }
+}

@@ -1,0 +1,50 @@
+using System;
+using System.Reactive.Concurrency;
+using System.Reactive.Linq;
+using System.Threading.Tasks;
+using ReactiveBluetooth.Core.Central;
+
+namespace Ace.Ble.Check
+{
+    public abstract class BaseState: IState
+    {
+        private readonly TimeSpan _duration;
+        protected ICheckStateContext ScanContext { get; }
+
+        private IDisposable _timerDisposable;
+
+        protected BaseState(TimeSpan duration, ICheckStateContext scanContext)
+        {
+            ScanContext = scanContext;
+            _duration = duration;
+        }
+
+        public virtual Task Execute()
+        {
+            return Task.Run(() =>
+            {
+                if (_timerDisposable != null) return;
+                _timerDisposable = Observable.Timer(_duration)
+                    .Subscribe(_ => { }, () =>
+                    {
+                        ScanContext.StateComplete(this);
+                    });
+            });
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                _timerDisposable?.Dispose();
+                _timerDisposable = null;
+            }
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+using ReactiveBluetooth;
+using Ace.Ble.Gateway;
+using Ace.Ble.Session;
+using Ace.Network.Services;
+
+namespace Ace.Ble.Operation.Gateway
+{
+    public class SetModemConfigurationException : Exception
+    {
+        public SetModemConfigurationException() {}
+        public SetModemConfigurationException(string message) : base (message) {}
+        public SetModemConfigurationException(string message, Exception innerException) : base (message, innerException) {}
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+using Ace.Network.Services;
+
+namespace Ace.Ble.Services
+{
+    public class BatteryNotPresentException : Exception
+    {
+        public BatteryNotPresentException() {}
+    }
+}

@@ -1,0 +1,7 @@
+namespace norvaLia.Net
+{
+    public class JsonResponse<T> : HttpResponse
+    {
+        public T Data { get; set; }
+    }
+}

@@ -1,0 +1,19 @@
+namespace Hub.Core.Models
+{
+    public abstract class CacheModel
+    {
+        public string Hash { get; set; }
+
+        public abstract void CalculateHash();
+    }
+
+    public abstract class CacheModel<T> : CacheModel where T : class
+    {
+        public T Item { get; set; }
+
+        public override void CalculateHash()
+        {
+            Hash = Item.GetHashCode().ToString();
+        }
+    }
+}

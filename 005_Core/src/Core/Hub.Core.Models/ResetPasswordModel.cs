@@ -1,0 +1,7 @@
+namespace Hub.Core.Models
+{
+    public class ResetPasswordModel
+    {
+        public string Email { get; set; }
+    }
+}
