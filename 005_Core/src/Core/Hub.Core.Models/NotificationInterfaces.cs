@@ -13,4 +13,7 @@ namespace Hub.Core.Models
         string NotificationCode { get; set; }
         string Content { get; set; }
     }
+    public interface INotificationContent
+    {
+    }
 }

@@ -1,5 +1,9 @@
 namespace Hub.Core.Models
 {
+    public class Profile
+    {
+    }
+
     public abstract class CacheModel
     {
         public string Hash { get; set; }
