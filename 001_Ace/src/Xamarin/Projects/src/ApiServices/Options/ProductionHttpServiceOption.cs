@@ -3,7 +3,7 @@ namespace Ace.Api.Services
     public class ProductionHttpServiceOption : HttpServiceOption
     {
         public ProductionHttpServiceOption()
-            : base("https://www.battery-cloud.example/", null)
+            : base(System.Environment.GetEnvironmentVariable("ACE_CLOUD_URL") ?? "https://www.battery-cloud.example/", null)
         {
         }
     }
