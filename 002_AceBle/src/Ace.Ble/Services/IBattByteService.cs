@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Ace.Ble.BattByte;
 using Ace.Ble.Common;
-using Ace.Common.Extensions;
 using ReactiveBluetooth.Core;
 using ReactiveBluetooth.Core.Central;
 
@@ -35,7 +34,7 @@ namespace Ace.Ble.Services
 
         void CancelBattByteConfiguration(int shelf, int postionOnShelf);
 
-        void AddBattByteConfiguration(ConfigurationInfo configurationInfo);
+        void AddBattByteConfiguration(BattByte.ConfigurationInfo configurationInfo);
 
         void ClearBattByteConfigurations();
 

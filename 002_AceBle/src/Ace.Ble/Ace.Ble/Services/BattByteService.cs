@@ -11,6 +11,7 @@ namespace Ace.Ble.Services
     using System.Threading;
     using System.Threading.Tasks;
     using BattByte;
+    using BattByte = Ace.Ble.BattByte;
     using Common;
     using Ace.Common.Logging;
     using Manager;
@@ -77,7 +78,7 @@ namespace Ace.Ble.Services
         /// Adds a battByte to the configuration queue
         /// </summary>
         /// <param name="configurationInfo">Configuration information</param>
-        public void AddBattByteConfiguration(ConfigurationInfo configurationInfo)
+        public void AddBattByteConfiguration(BattByte.ConfigurationInfo configurationInfo)
         {
             CancelBattByteConfiguration(configurationInfo.MacAddress, configurationInfo.SerialNumber);
             CancelBattByteConfiguration(configurationInfo.Shelf, configurationInfo.PositionOnShelf);
@@ -106,7 +107,7 @@ namespace Ace.Ble.Services
                                                         {
                                                             AdvertiseMode = AdvertiseMode.LowLatency,
                                                             AdvertiseTx = AdvertiseTx.High,
-                                                            ServiceUuids = new List<Guid> { Specification.AdvertisementServiceGuid }
+                                                            ServiceUuids = new List<Guid> { BattByte.Specification.AdvertisementServiceGuid }
                                                         }, new List<IService>()).Subscribe(b => { },
                                                                      exception => { });
             }

@@ -98,10 +98,10 @@ namespace Ace.Ble.Gateway.TerminalIO
         public async Task<bool> Init(CancellationToken cancellationToken, int timeoutSeconds = 30)
         {
             _logWriter?.Log("TerminalIO: Init", LogLevel.Info);
-            var uartTxCharacteristic = _characteristics.FirstOrDefault(x => x.Uuid == Ble.Specification.TioUartTxUuid);
-            var uartTxCreditsCharacteristic = _characteristics.FirstOrDefault(x => x.Uuid == Ble.Specification.TioUartTxCreditsUuid);
-            _uartRxCharacteristic = _characteristics.FirstOrDefault(x => x.Uuid == Ble.Specification.TioUartRxUuid);
-            _uartRxCreditsCharacteristic = _characteristics.FirstOrDefault(x => x.Uuid == Ble.Specification.TioUartRxCreditsUuid);
+            var uartTxCharacteristic = _characteristics.FirstOrDefault(x => x.Uuid == Ble.Gateway.Specification.TioUartTxUuid);
+            var uartTxCreditsCharacteristic = _characteristics.FirstOrDefault(x => x.Uuid == Ble.Gateway.Specification.TioUartTxCreditsUuid);
+            _uartRxCharacteristic = _characteristics.FirstOrDefault(x => x.Uuid == Ble.Gateway.Specification.TioUartRxUuid);
+            _uartRxCreditsCharacteristic = _characteristics.FirstOrDefault(x => x.Uuid == Ble.Gateway.Specification.TioUartRxCreditsUuid);
 
             if (_uartRxCreditsCharacteristic == null
                 || uartTxCharacteristic == null

@@ -1,5 +1,4 @@
 using System;
-using Ace.Network.Services;
 
 namespace Ace.Ble.Services
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Ace.Network;
 
 namespace Ace.Ble.Services
 {

@@ -3,8 +3,6 @@ using Ace.Ble.Gateway;
 using Ace.Ble.Gateway.Packet;
 using Ace.Ble.Manager;
 using Ace.Ble.Services;
-using Ace.Common.Bluetooth;
-using Ace.Common.Extensions;
 using Ace.Common.Logging;
 using Newtonsoft.Json;
 using ReactiveBluetooth.Core.Types;
@@ -15,6 +13,7 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using ErrorCode = Ace.Ble.Gateway.ErrorCode;
 
 namespace Ace.Ble.Operation.Gateway
 {

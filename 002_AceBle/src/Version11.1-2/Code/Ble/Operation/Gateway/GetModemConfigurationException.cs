@@ -1,8 +1,6 @@
 using System;
 using ReactiveBluetooth;
 using Ace.Ble.Gateway;
-using Ace.Ble.Session;
-using Ace.Network.Services;
 
 namespace Ace.Ble.Operation.Gateway
 {

@@ -1,0 +1,6 @@
+namespace Ace.Ble.Check
+{
+    public interface IGetOcvState : IState
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace Ace.Ble
+{
+    public interface IStateContext : IDisposable
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Ace.Ble.Operation.Gateway
+{
+    public interface IGatewayModemConfigurationOperation : IGatewayOperation<GatewayModemConfigurationProgress>
+    {
+    }
+}
