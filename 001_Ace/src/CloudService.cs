@@ -5,9 +5,7 @@ using System.Net;
 using System.Net.Http.Headers;
 using System.Threading;
 using System.Threading.Tasks;
-using Ace.Api.Models.Cloud.Authorize;
 using Ace.Model.CloudReport;
-using Ace.Model.Utils;
 // ReSharper disable UnusedAutoPropertyAccessor.Local
 // ReSharper disable MemberCanBePrivate.Local
 // ReSharper disable UnusedMemberInSuper.Global

@@ -37,7 +37,8 @@ using Ace.ViewModel.Install;
 using Ace.ViewModel.Replace;
 using Ace.ViewModel.Report;
 using Ace.ViewModel.Start;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Lifetime;
 using Plugin.Connectivity;
 using Plugin.Connectivity.Abstractions;
 using Plugin.DeviceInfo;
@@ -201,7 +202,7 @@ namespace Ace
 
         private void InitLanguages()
         {
-	        var languageHelper = Container.Resolve<LanguageHelper>();
+	        var languageHelper = (LanguageHelper)Container.Resolve<ILanguageHelper>();
 	        var assembly = typeof(App).GetTypeInfo().Assembly;
 
 	        var names = assembly.GetManifestResourceNames().Where(x => x.Contains("Ace.Languages.") && x.Contains(".json"));

@@ -6,9 +6,6 @@ using Ace.Common;
 using Ace.Common.Logging;
 using Ace.Extensions;
 using Ace.Model;
-using Ace.Navigation.Page;
-using Ace.Params.Battery;
-using Ace.Params.Search;
 using Ace.Payload;
 using Ace.Payload.Battery;
 using Prism.Commands;
@@ -284,7 +281,7 @@ namespace Ace.ViewModel.Battery
 
         private static bool InstallStatus(Model.Battery battery)
         {
-            return battery.InstallStatus != Model.InstallStatus.None && battery.InstallStatus != Model.InstallStatus.Previous &&
+            return battery.InstallStatus != Model.InstallStatus.Empty && battery.InstallStatus != Model.InstallStatus.Previous &&
                    battery.InstallStatus != Model.InstallStatus.Removed;
         }
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Ace.Navigation.Page;
 using Ace.Payload.Battery;
 using Prism.Commands;
 using Prism.Mvvm;

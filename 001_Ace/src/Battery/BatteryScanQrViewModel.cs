@@ -1,6 +1,5 @@
 using Ace.Common;
 using Ace.Common.Logging;
-using Ace.Navigation.Page;
 using Ace.Payload;
 using Prism.Commands;
 using Prism.Navigation;

@@ -43,5 +43,9 @@ namespace Ace.ViewModel.Battery
             }
         }
 
+        protected abstract void Connect();
+        protected abstract void Cancel();
+        protected abstract void Complete();
+
     }
 }

@@ -1,4 +1,4 @@
-namespace Ace.EventArgs
+namespace Ace.EventArguments
 {
     public class BattBytePositionEventArgs : System.EventArgs
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace Ace.EventArgs
+namespace Ace.EventArguments
 {
     class BattByteRssiEventArgs : System.EventArgs
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace Ace.EventArgs
+namespace Ace.EventArguments
 {
     public class BatteryWriteResults
     {

@@ -1,6 +1,6 @@
 using Ace.Ble.Gateway.Packet;
 
-namespace Ace.EventArgs
+namespace Ace.EventArguments
 {
     public class GatewayErrorEventArgs : System.EventArgs
     {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Ace.Ble.Gateway;
 
-namespace Ace.EventArgs
+namespace Ace.EventArguments
 {
     public class GatewayStatusEventArgs : System.EventArgs
     {

@@ -12,6 +12,10 @@ namespace Ace.Payload
             IsLocalResource = isLocalResource;
         }
 
+        public ImageViewerPayload(string filename, bool showPhoto) : this(!showPhoto, filename)
+        {
+        }
+
         public bool IsLocalResource { get; }
 
         public string ImageName { get; }

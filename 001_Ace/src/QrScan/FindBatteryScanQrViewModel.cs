@@ -8,7 +8,6 @@ using Ace.Common;
 using Ace.Common.Behaviors;
 using Ace.Common.Logging;
 using Ace.Extensions;
-using Ace.Navigation.Page;
 using Ace.Payload;
 using Ace.Payload.Battery;
 using Ace.ViewModel.Check;

@@ -21,5 +21,13 @@ namespace Ace.Common.FileSystem
 		void DeleteFile(string filename, StorageLocation storageLocation = StorageLocation.Documents);
 
 		bool FileExists(string filename, StorageLocation storageLocation = StorageLocation.Documents);
+
+		/// <summary>
+		/// Writes the data to the file in the documents folder.
+		/// </summary>
+		/// <param name="filename">Filename.</param>
+		/// <param name="data">Data.</param>
+		/// <param name="overwrite">Replace the file if it exists (else an existing file is kept).</param>
+		void SaveBinaryFile(string filename, byte[] data, bool overwrite);
 	}
 }

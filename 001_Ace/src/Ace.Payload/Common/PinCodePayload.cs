@@ -13,10 +13,10 @@ namespace Ace.Payload.Common
 			PinCode = pinCode;
 		}
 
-		public PinCodePayload (Mode mode, bool error)
+		public PinCodePayload (Mode mode, bool forceAuthentication)
 			: this (mode)
 		{
-			Error = error;
+			Error = forceAuthentication;
 		}
 
 		public string PinCode { get; set; }

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Ace.Common.Events;
 using Ace.Common.Logging;
 using Ace.Extensions;
+using Ace.Payload;
 using Ace.Payload.Gateway;
 using Ace.Payload.Gateway.Modem;
 using Prism.Commands;

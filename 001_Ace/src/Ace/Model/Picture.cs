@@ -1,6 +1,5 @@
 using System;
 using Ace.Common;
-using FormsUtils.TypeConverter;
 using SQLite;
 
 namespace Ace.Model

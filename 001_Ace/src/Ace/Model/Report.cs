@@ -15,7 +15,7 @@ namespace Ace.Model
         #endregion
         #region Properties
         [PrimaryKey]
-        public Guid Id { get; private set; }
+        public Guid Id { get; set; }
         public string Data { get; set; }
         public string ReplaceBatterySerialNumber { get; set; }
         public ReportType ReportType { get; set; }

@@ -10,6 +10,10 @@ namespace Ace.Common
 		/// </summary>
 		Battery,
 		/// <summary>
+		/// Battery (the QR code strip of a battery, which configures it).
+		/// </summary>
+		BatteryConfigurationStrip = Battery,
+		/// <summary>
 		/// Gateways.
 		/// </summary>
 		Gateway

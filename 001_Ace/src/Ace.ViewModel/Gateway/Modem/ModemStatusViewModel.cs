@@ -150,19 +150,19 @@ namespace Ace.ViewModel.Gateway.Modem
 
             switch (gatewayModemConfigurationProgress.CurrentOperation)
             {
-                case GatewayModemConfigurationProgress.Operation.Connecting:
+                case GatewayModemConfigurationProgress.Operation.Connect:
                     DisplayState = DisplayState.Connecting;
                     break;
-                case GatewayModemConfigurationProgress.Operation.WriteModemConfiguration:
+                case GatewayModemConfigurationProgress.Operation.SetConfiguration:
                     DisplayState = DisplayState.WritingModemConfiguration;
                     break;
-                case GatewayModemConfigurationProgress.Operation.GetModemConfiguration:
+                case GatewayModemConfigurationProgress.Operation.GetConfiguration:
                     DisplayState = DisplayState.GettingModemConfiguration;
                     break;
-                case GatewayModemConfigurationProgress.Operation.Complete:
+                case GatewayModemConfigurationProgress.Operation.Success:
                     DisplayState = DisplayState.Completed;
                     break;
-                case GatewayModemConfigurationProgress.Operation.WaitingForServerStatusUpdate:
+                case GatewayModemConfigurationProgress.Operation.Waiting:
                     DisplayState = DisplayState.WaitingForStatusUpdate;
                     break;
                 case GatewayModemConfigurationProgress.Operation.Failed:

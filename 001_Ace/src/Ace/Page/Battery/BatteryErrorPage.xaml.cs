@@ -1,7 +1,6 @@
 using Ace.Common;
 using Ace.Page.Start;
 using Ace.Payload.Battery;
-using FormsUtils;
 using Prism.Events;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

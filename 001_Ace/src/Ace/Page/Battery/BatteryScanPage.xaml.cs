@@ -1,9 +1,6 @@
 using Ace.Common;
-using Ace.Entity;
-using Ace.Manager;
 using Ace.Page.Common;
 using Ace.Payload.Battery;
-using FormsUtils;
 using Prism.Events;
 using Prism.Unity;
 using Xamarin.Forms;

@@ -1,4 +1,3 @@
-using Ace.Ble.Bond;
 using Ace.Common;
 using Ace.Payload.Check;
 using Prism.Navigation;

@@ -1,6 +1,4 @@
 using Ace.Common;
-using Ace.Entity;
-using Ace.Manager;
 using Ace.Page.Common;
 using Ace.Payload.Gateway;
 using Prism.Events;

@@ -1,10 +1,11 @@
+using Ace.Common;
 using Ace.Payload.Common;
 using Prism.Unity;
 using Xamarin.Forms;
 
 namespace Ace.Page.Start
 {
-    public partial class StartPage : ContentPage
+    public partial class StartPage : AceContentPage
     {
         public StartPage()
         {

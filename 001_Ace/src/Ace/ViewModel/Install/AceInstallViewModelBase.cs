@@ -18,6 +18,7 @@ using Prism.Services;
 
 namespace Ace.ViewModel.Install
 {
+    using Report = Ace.Model.Report;
     public abstract class AceInstallViewModelBase : AceViewModelBase
     {
         private int _currentStep;

@@ -12,6 +12,7 @@ using Prism.Services;
 
 namespace Ace.ViewModel.Install
 {
+    using Battery = Ace.Model.Battery;
     public class CabinetSetupViewModel : AceInstallViewModelBase, INavigationAware
     {
         private readonly INavigationService _navigationService;
@@ -127,7 +128,7 @@ namespace Ace.ViewModel.Install
             {
                 VentilationTubes = payload.Cabinet.VentilationTubes ? "Yes" : "No";
                 ActiveCooling = payload.Cabinet.ActiveCooling ? "Yes" : "No";
-                Placement = payload.Cabinet.Placement == PlacementTypes.Indoors ? "Indoor" : "Outdoor";
+                Placement = payload.Cabinet.Placement == PlacementTypes.Indoor ? "Indoor" : "Outdoor";
                 CabinetShelves = payload.Cabinet.Shelves;
                 CabinetBatteriesPerShelf = payload.Cabinet.BatteriesPerShelf;
                 CabinetStrings = payload.Cabinet.Strings;
@@ -194,7 +195,7 @@ namespace Ace.ViewModel.Install
             CurrentCabinet.BatteriesPerString = (int)batteriesPerString;
             CurrentCabinet.VentilationTubes = VentilationTubes == "Yes";
             CurrentCabinet.ActiveCooling = ActiveCooling == "Yes";
-            CurrentCabinet.Placement = Placement == "Indoor" ? PlacementTypes.Indoors : PlacementTypes.Outdoors;
+            CurrentCabinet.Placement = Placement == "Indoor" ? PlacementTypes.Indoor : PlacementTypes.Outdoor;
             CurrentCabinet.Shelves = CabinetShelves;
             CurrentCabinet.BatteriesPerShelf = CabinetBatteriesPerShelf;
             CurrentCabinet.Strings = CabinetStrings;

@@ -80,7 +80,7 @@ namespace Ace.ViewModel.Install
 
             var stringNumber = battery.StringNumber;
             var positionInString = battery.PositionInString;
-            if (battery.InstallStatus == InstallStatusTypes.NotConfigured)
+            if (battery.InstallStatus == InstallStatus.Empty)
             {
                 try { stringNumber = CurrentCabinet.GetNextAvailableString(); } catch (Exception e) { }
                 try { positionInString = CurrentCabinet.GetNextAvailablePositionInString(stringNumber); } catch (Exception e) { }

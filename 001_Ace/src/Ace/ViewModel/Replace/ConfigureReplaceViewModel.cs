@@ -1,10 +1,12 @@
 using Ace.Api;
 using Ace.Common;
-using Ace.Common.Base;
 using Ace.Common.Languages;
 using Ace.Common.Logging;
 using Ace.Extensions;
 using Ace.Model;
+using Ace.Page;
+using Ace.Page.Battery;
+using Ace.Page.Replace;
 using Ace.Payload;
 using Ace.Payload.Common;
 using Ace.Payload.Replace;
@@ -19,6 +21,7 @@ using System.Threading.Tasks;
 
 namespace Ace.ViewModel.Replace
 {
+    using Report = Ace.Model.Report;
     public class ConfigureReplaceViewModel : AceInstallViewModelBase, INavigationAware
     {
         private readonly INavigationService _navigationService;

@@ -3,12 +3,16 @@ using Ace.Common;
 using Ace.Common.Logging;
 using Ace.Extensions;
 using Ace.Model;
+using Ace.Page;
+using Ace.Page.Common;
+using Ace.Page.Report;
 using Ace.Payload;
 using Ace.Payload.Common;
 using Ace.Payload.Info;
 using Ace.Payload.Install;
 using Ace.Payload.Report;
 using Ace.ViewModel.Install.Finalize;
+using Ace.ViewModel.Install;
 using Prism.Commands;
 using Prism.Navigation;
 using System;
@@ -21,6 +25,7 @@ using System.Threading.Tasks;
 
 namespace Ace.ViewModel.Replace
 {
+    using Battery = Ace.Model.Battery;
     public class FinalizeViewModel : AceInstallViewModelBase, INavigationAware
     {
         private readonly INavigationService _navigationService;

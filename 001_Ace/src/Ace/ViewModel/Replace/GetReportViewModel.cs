@@ -6,6 +6,7 @@ using Ace.Common;
 using Ace.Common.Logging;
 using Ace.Extensions;
 using Ace.Model;
+using Ace.Page.Common;
 using Ace.Payload;
 using Ace.Payload.Common;
 using Ace.Payload.Replace;

@@ -13,6 +13,7 @@ using Prism.Navigation;
 
 namespace Ace.ViewModel.History
 {
+   using Report = Ace.Model.Report;
    public class DisplayInstallEvent : PubSubEvent<ReportPayload> { }
 
    public class DisplayReplaceEvent : PubSubEvent<ReportPayload>{ }

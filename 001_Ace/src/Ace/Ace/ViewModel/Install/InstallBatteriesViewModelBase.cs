@@ -282,14 +282,14 @@ namespace Ace.ViewModel.Install
             InstallStatus status;
             switch (result.Status)
             {
-                case ConfigurationResult.ConfigurationStatus.EnterMode:
-                case ConfigurationResult.ConfigurationStatus.Settings:
+                case ConfigurationResult.ConfigurationStatus.Pending:
+                case ConfigurationResult.ConfigurationStatus.InProgress:
                     status = InstallStatus.InProgress;
                     UpdateBatteryStatus(status, result.MacAddress, result.Shelf, result.PositionOnShelf,
                         result.SerialNumber, result.String, result.PositionInString, result.InstallationDate,
                         result.Temperature, result.Ocv, result.FirmwareVersion);
                     break;
-                case ConfigurationResult.ConfigurationStatus.FinalStep:
+                case ConfigurationResult.ConfigurationStatus.Completed:
                     status = InstallStatus.Installed;
                     UpdateBatteryStatus(status, result.MacAddress, result.Shelf, result.PositionOnShelf,
                         result.SerialNumber, result.String, result.PositionInString, result.InstallationDate,

@@ -18,6 +18,7 @@ using Prism.Services;
 
 namespace Ace.ViewModel.Replace
 {
+   using Battery = Ace.Model.Battery;
    public class ReplaceBatteriesViewModel : InstallBatteriesViewModelBase
    {
       public ReplaceBatteriesViewModel(INavigationService navigationService, IPageDialogService pageDialogService, IBattByteService battByteService, ILogWriter logWriter, IEventAggregator eventAggregator, IDataService dataService, ILanguageHelper languageHelper)

@@ -4,6 +4,7 @@ using Ace.ViewModel.Install;
 
 namespace Ace.ViewModel.Replace
 {
+   using Battery = Ace.Model.Battery;
    public class ReplaceBatterySlotViewModel : InstallBatterySlotViewModel
    {
       public Battery ReplacedBattery { get; set; }

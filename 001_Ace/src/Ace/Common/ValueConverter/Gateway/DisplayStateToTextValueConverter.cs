@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using Ace.Common.Languages;
 using Ace.ViewModel.Gateway;
-using Microsoft.Practices.Unity;
+using Unity;
 using Prism.Unity;
 using Xamarin.Forms;
 

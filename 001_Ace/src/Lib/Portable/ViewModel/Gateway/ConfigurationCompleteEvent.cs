@@ -5,5 +5,6 @@ using Prism.Events;
 
 namespace Ace.ViewModel.Gateway
 {
+    using Battery = Ace.Model.Battery;
     public class ConfigurationCompleteEvent : PubSubEvent<Tuple<bool, List<Battery>>> { }
 }

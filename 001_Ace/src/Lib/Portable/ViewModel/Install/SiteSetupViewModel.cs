@@ -19,6 +19,7 @@ using Prism.Services;
 
 namespace Ace.ViewModel.Install
 {
+    using Report = Ace.Model.Report;
     public class SiteSetupViewModel : AceInstallViewModelBase, INavigationAware, IPageApperaingAware
     {
         private readonly INavigationService _navigationService;

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Threading;
-using Ace.Ble.DependencyServices;
 using Ace.Ble.Gateway;
 using Ace.Ble.Gateway.Packet;
 using Ace.Ble.Operation.Gateway;
@@ -21,9 +20,11 @@ using Prism.Services;
 using Prism.Unity;
 using Xamarin.Forms;
 using GatewayConfigurationPayload = Ace.Payload.Gateway.GatewayConfigurationPayload;
+using ErrorCode = Ace.Ble.Gateway.ErrorCode;
 
 namespace Ace.ViewModel.Gateway
 {
+    using Battery = Ace.Model.Battery;
     public class ConfigurationViewModel : Prism.Mvvm.BindableBase, INavigationAware, IDestructible
     {
         private readonly SubscriptionToken _subscriptionToken;
@@ -305,29 +306,29 @@ namespace Ace.ViewModel.Gateway
         {
             switch (gatewayConfigurationProgress.CurrentOperation)
             {                
-                case GatewayConfigurationProgress.Operation.Connecting:
+                case GatewayConfigurationProgress.Operation.Connect:
                     DisplayState = DisplayState.Connecting;
                     break;
-                case GatewayConfigurationProgress.Operation.ClearingConfiguration:
+                case GatewayConfigurationProgress.Operation.ClearConfiguration:
                     DisplayState = DisplayState.ClearingConfiguration;
                     break;
-                case GatewayConfigurationProgress.Operation.UnconfiguredBattBytes:
+                case GatewayConfigurationProgress.Operation.Discard:
                     DisplayState = DisplayState.Discarding;
                     break;
-                case GatewayConfigurationProgress.Operation.PreviouslyConfiguredBattBytes:
+                case GatewayConfigurationProgress.Operation.RemovingPrevious:
                     DisplayState = DisplayState.RemovingPreviousBatteries;
                     break;
-                case GatewayConfigurationProgress.Operation.ConfiguredBattBytes:
+                case GatewayConfigurationProgress.Operation.AddingInstalled:
                     DisplayState = DisplayState.AddingInstalledBatteries;
                     break;
-                case GatewayConfigurationProgress.Operation.Status:
+                case GatewayConfigurationProgress.Operation.GetStatus:
                     DisplayState = DisplayState.GettingCurrentStatus;
                     break;
-                case GatewayConfigurationProgress.Operation.Completed:
+                case GatewayConfigurationProgress.Operation.Done:
                     DisplayState = DisplayState.Completed;
                     Complete();
                     return;
-                case GatewayConfigurationProgress.Operation.ExpectLinkReports:
+                case GatewayConfigurationProgress.Operation.Waiting:
                     DisplayState = DisplayState.WaitingForStatusUpdate;
                     break;
                 default:

@@ -1,4 +1,4 @@
-using Shortstop.Core.FileSystem;
+using Ace.Common.FileSystem;
 using Xamarin.Forms;
 
 namespace Ace.Api

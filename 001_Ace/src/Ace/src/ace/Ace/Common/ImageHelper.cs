@@ -2,12 +2,13 @@ using System;
 using System.IO;
 using Ace.Common.FileSystem;
 using Xamarin.Forms;
+using FileMode = Ace.Common.FileSystem.FileMode;
 
 namespace Ace.Common
 {
     public static class ImageHelper
     {
-        public static string PhotoLocalFilename(Guid pictureId)
+        public static string PhotoLocalFilename(this Guid pictureId)
         {
             return $"{pictureId}.jpg";
         }

@@ -1,6 +1,6 @@
 using System;
 using Ace.Common.Languages;
-using Microsoft.Practices.Unity;
+using Unity;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -49,5 +49,16 @@ namespace Ace.ViewModel.Install.Finalize
         }
 
         public IList<string> Warnings { get; }
+
+        /// <summary>
+        /// Levels of the finalize table, used as indentation.
+        /// </summary>
+        public static class TableID
+        {
+            public const int Site = 0;
+            public const int PowerDomain = 1;
+            public const int Cabinet = 2;
+            public const int CabinetComponent = 3;
+        }
     }
 }

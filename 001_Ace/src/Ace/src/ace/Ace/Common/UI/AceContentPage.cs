@@ -1,3 +1,4 @@
+using Ace.Common.Behaviors;
 using Xamarin.Forms;
 
 namespace Ace.Common
@@ -11,6 +12,18 @@ namespace Ace.Common
         protected AceContentPage()
         {
             NavigationPage.SetBackButtonTitle(this, "BACK");
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            (BindingContext as IPageApperaingAware)?.OnPageAppearing();
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            (BindingContext as IPageApperaingAware)?.OnPageDisappearing();
         }
 
         /// <summary>

@@ -11,7 +11,7 @@ namespace Ace.Common
         public AceNavigationPage()
         { }
 
-        public AceNavigationPage(Page root) : base(root)
+        public AceNavigationPage(Xamarin.Forms.Page root) : base(root)
         { }
 
         /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Input;
 using Ace.Common.Effects;
-using Shortstop.Core.Helpers;
 using Xamarin.Forms;
 
 namespace Ace.Common.NumberSelector

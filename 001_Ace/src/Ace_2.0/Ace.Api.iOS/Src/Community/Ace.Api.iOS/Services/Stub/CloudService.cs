@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Threading.Tasks;
-using Shortstop.Core;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using Ace.Common;
