@@ -1,0 +1,7 @@
+// Stands in for Android.OS.Bundle: the saved state handed to OnCreate (none is kept here).
+namespace Android.OS
+{
+    public sealed class Bundle
+    {
+    }
+}
