@@ -55,7 +55,14 @@ namespace Ace.Droid.Tests
         }
     }
 
-    public class StartTests : IClassFixture<PhoneFixture>
+    // One phone at a time: the app, its settings and the cloud's address are process-wide.
+    [CollectionDefinition("Phone", DisableParallelization = true)]
+    public class PhoneCollection : ICollectionFixture<PhoneFixture>
+    {
+    }
+
+    [Collection("Phone")]
+    public class StartTests
     {
         // the page the user sees: the top modal, inside its navigation page
         private static Xamarin.Forms.Page Shown(Phone phone)
