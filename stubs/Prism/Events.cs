@@ -25,16 +25,47 @@ namespace Prism.Events
 		}
 	}
 
-	// the subscribers are held until unsubscribed (the token disposed, or Unsubscribe with the same delegate)
+	// the subscribers are held until unsubscribed (the token disposed, or Unsubscribe with the same delegate), and weakly, as Prism does
+	// by default (keepSubscriberReferenceAlive false): a subscription whose object nothing else keeps ends when that object is collected
 	public abstract class EventBase
 	{
-		readonly List<KeyValuePair<SubscriptionToken, Delegate>> _subscriptions = new List<KeyValuePair<SubscriptionToken, Delegate>>();
+		readonly List<KeyValuePair<SubscriptionToken, DelegateReference>> _subscriptions = new List<KeyValuePair<SubscriptionToken, DelegateReference>>();
+
+		sealed class DelegateReference
+		{
+			readonly Delegate _static;
+			readonly WeakReference _target;
+			readonly System.Reflection.MethodInfo _method;
+			readonly Type _type;
+
+			public DelegateReference(Delegate action)
+			{
+				if (action.Target == null) _static = action;
+				else
+				{
+					_target = new WeakReference(action.Target);
+					_method = action.Method;
+					_type = action.GetType();
+				}
+			}
+
+			// null once the subscriber's object is collected
+			public Delegate Delegate
+			{
+				get
+				{
+					if (_static != null) return _static;
+					var target = _target.Target;
+					return target == null ? null : _method.CreateDelegate(_type, target);
+				}
+			}
+		}
 
 		protected SubscriptionToken InternalSubscribe(Delegate action)
 		{
 			if (action == null) throw new ArgumentNullException(nameof(action));
 			var token = new SubscriptionToken(Unsubscribe);
-			lock (_subscriptions) _subscriptions.Add(new KeyValuePair<SubscriptionToken, Delegate>(token, action));
+			lock (_subscriptions) _subscriptions.Add(new KeyValuePair<SubscriptionToken, DelegateReference>(token, new DelegateReference(action)));
 			return token;
 		}
 
@@ -47,14 +78,18 @@ namespace Prism.Events
 		{
 			lock (_subscriptions)
 			{
-				var i = _subscriptions.FindIndex(s => s.Value.Equals(action));
+				var i = _subscriptions.FindIndex(s => action.Equals(s.Value.Delegate));
 				if (i >= 0) _subscriptions.RemoveAt(i);
 			}
 		}
 
 		protected IEnumerable<T> Subscribers<T>() where T : class
 		{
-			lock (_subscriptions) return _subscriptions.Select(s => s.Value as T).ToList();
+			lock (_subscriptions)
+			{
+				_subscriptions.RemoveAll(s => s.Value.Delegate == null);
+				return _subscriptions.Select(s => s.Value.Delegate as T).Where(d => d != null).ToList();
+			}
 		}
 	}
 

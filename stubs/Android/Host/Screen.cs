@@ -97,7 +97,7 @@ namespace Android.Host
             return text.ToString();
         }
 
-        private static IEnumerable<Element> Ancestors(Element e, Page page)
+        private static IEnumerable<Element> Ancestors(Element e, Element page)
         {
             for (var a = e.Parent; a != null && a != page; a = a.Parent) yield return a;
         }
@@ -105,7 +105,7 @@ namespace Android.Host
         // the texts a view or cell shows (its labels, text cells, image names)
         private static string Describe(Element e)
         {
-            var texts = new[] { e }.Concat(e.Descendants())
+            var texts = new[] { e }.Concat(e.Descendants()).Where(d => !new[] { d }.Concat(Ancestors(d, e)).OfType<VisualElement>().Any(v => !v.IsVisible))
                 .Select(d => d is Label l ? l.Text : d is TextCell t ? string.Join(" ", t.Text, t.Detail) : d is Image i ? (i.Source as FileImageSource)?.File : null)
                 .Where(t => !string.IsNullOrWhiteSpace(t)).Select(t => t.Trim());
             var joined = string.Join(" | ", texts);

@@ -45,6 +45,7 @@ namespace ReactiveBluetooth.Simulation
             _data = data;
             _world = world;
             _services = new List<IService> { new Service(TerminalIo, UartRx, UartTx, UartRxCredits, UartTxCredits) };
+            _committed = (data.Whitelist ?? new List<BattByteData>()).Select(x => new WhitelistEntry(x.Serial, x.Mac)).ToList();
         }
 
         public string SerialNumber => _data.Serial;

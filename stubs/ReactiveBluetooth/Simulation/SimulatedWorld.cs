@@ -109,5 +109,7 @@ namespace ReactiveBluetooth.Simulation
         /// <summary>How long the modem test runs after new settings.</summary>
         public double ModemTestSeconds { get; set; } = 1;
         public int Rssi { get; set; } = -60;
+        /// <summary>The BattBytes (serial, mac) in the whitelist in force when the file is loaded, as a site's gateway keeps it.</summary>
+        public List<BattByteData> Whitelist { get; set; }
     }
 }

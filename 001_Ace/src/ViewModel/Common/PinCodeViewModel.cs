@@ -137,6 +137,7 @@ namespace Ace.ViewModel.Common
 
             if (!string.IsNullOrEmpty(_settingsService.PinCode) && !string.IsNullOrWhiteSpace(_settingsService.PinCode))
             {
+                PinCode = _settingsService.PinCode;
                 LoginTask(_settingsService.PinCode);
             }
         }

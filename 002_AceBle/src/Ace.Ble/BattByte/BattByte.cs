@@ -312,7 +312,7 @@ namespace Ace.Ble.BattByte
                 registrationToken.Dispose();
                 disposable?.Dispose();
 
-                return new BattByteResult(result);
+                return result ? new BattByteResult(true) : new BattByteResult(ErrorCode.AuthenticationFailed);
             }
         }
 

@@ -134,6 +134,8 @@ namespace Ace.ViewModel.Gateway.Modem
             SimPuk = configurationPayload.SimPuk;
             User = configurationPayload.User;
             Password = configurationPayload.Password;
+            GatewayMacAddress = configurationPayload.MacAddress;
+            GatewaySerialNumber = configurationPayload.SerialNumber;
             _configurationPayload = configurationPayload;
         }
 
