@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Xamarin.Forms
@@ -117,8 +118,14 @@ namespace Xamarin.Forms
 
 	public static class Device
 	{
-		// headless: no UI thread of its own, the action runs at once on the calling thread
-		public static void BeginInvokeOnMainThread(Action action) => action();
+		// the platform's main thread (set by its Forms.Init); without one the action runs at once on the calling thread
+		public static SynchronizationContext MainThread { get; set; }
+
+		public static void BeginInvokeOnMainThread(Action action)
+		{
+			if (MainThread == null || SynchronizationContext.Current == MainThread) action();
+			else MainThread.Post(_ => action(), null);
+		}
 
 		// nothing to open: the uris asked for are kept (and written out) for the host to show
 		public static readonly List<Uri> OpenedUris = new List<Uri>();

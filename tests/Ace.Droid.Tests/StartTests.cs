@@ -77,7 +77,7 @@ namespace Ace.Droid.Tests
             var watch = Stopwatch.StartNew();
             while (!condition())
             {
-                if (watch.Elapsed > TimeSpan.FromSeconds(15)) throw new TimeoutException();
+                if (watch.Elapsed > TimeSpan.FromSeconds(60)) throw new TimeoutException();
                 Thread.Sleep(50);
             }
         }

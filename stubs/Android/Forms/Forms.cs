@@ -10,6 +10,7 @@ namespace Xamarin.Forms
         public static void Init(global::Android.App.Activity activity, Bundle bundle)
         {
             IsInitialized = activity != null;
+            Device.MainThread = System.Threading.SynchronizationContext.Current;
         }
     }
 }
