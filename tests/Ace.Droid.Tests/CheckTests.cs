@@ -13,6 +13,7 @@ using Prism.Unity;
 using Unity;
 using Xamarin.Forms;
 using Xunit;
+using static Ace.Droid.Tests.Driving;
 
 namespace Ace.Droid.Tests
 {
@@ -22,20 +23,6 @@ namespace Ace.Droid.Tests
         // BattByte 4 of the devices file: 9.8 V, rssi -77
         private const string Mac = "C4BE84A10004";
         private const string Serial = "BB1704000004";
-
-        private static string Shown(Screen screen, string text)
-        {
-            string shown = null;
-            StartTests.WaitFor(() => (shown = screen.Show(TextWriter.Null))?.Contains(text) == true);
-            return shown;
-        }
-
-        private static T ViewModel<T>(Phone phone)
-        {
-            var page = phone.Application.ShownPage;
-            while (page is NavigationPage navigation) page = navigation.CurrentPage;
-            return (T)page.BindingContext;
-        }
 
         // the BattByte installed as InstallBatteries configures it: shelf 2, position 1, string 1, position 2 in the string
         private static void Install(Phone phone)

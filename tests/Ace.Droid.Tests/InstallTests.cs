@@ -10,6 +10,7 @@ using Prism.Unity;
 using ReactiveBluetooth.Simulation;
 using Unity;
 using Xunit;
+using static Ace.Droid.Tests.Driving;
 using Xunit.Abstractions;
 
 namespace Ace.Droid.Tests
@@ -26,20 +27,6 @@ namespace Ace.Droid.Tests
         public InstallTests(ITestOutputHelper output)
         {
             _output = output;
-        }
-
-        // waits until the page on screen shows the text, then returns the page
-        private static string Shown(Screen screen, string text)
-        {
-            string shown = null;
-            StartTests.WaitFor(() => (shown = screen.Show(TextWriter.Null))?.Contains(text) == true);
-            return shown;
-        }
-
-        private static void Do(Screen screen, string page, params string[] actions)
-        {
-            Shown(screen, page);
-            foreach (var action in actions) screen.Do(action);
         }
 
         private static Report Report(Phone phone, string site)

@@ -20,6 +20,7 @@ using ReactiveBluetooth.Simulation;
 using Unity;
 using Xamarin.Forms;
 using Xunit;
+using static Ace.Droid.Tests.Driving;
 
 namespace Ace.Droid.Tests
 {
@@ -28,27 +29,6 @@ namespace Ace.Droid.Tests
     {
         // the gateway of the devices file that keeps BattBytes 1 and 2 in its whitelist; BattByte 3 is the new battery
         private const string GatewayMac = "0123456789AB";
-
-        // waits until the page on screen shows the text, then returns it
-        private static string Shown(Screen screen, string text)
-        {
-            string shown = null;
-            StartTests.WaitFor(() => (shown = screen.Show(TextWriter.Null))?.Contains(text) == true);
-            return shown;
-        }
-
-        private static void Do(Screen screen, string page, params string[] actions)
-        {
-            Shown(screen, page);
-            foreach (var action in actions) screen.Do(action);
-        }
-
-        private static T ViewModel<T>(Phone phone)
-        {
-            var page = phone.Application.ShownPage;
-            while (page is NavigationPage navigation) page = navigation.CurrentPage;
-            return (T)page.BindingContext;
-        }
 
         private static CloudService Cloud() => new CloudService(new HttpService(new ProductionHttpServiceOption()), new ProductionCloudServiceOption());
 
