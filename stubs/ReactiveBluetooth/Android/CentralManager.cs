@@ -18,7 +18,7 @@ namespace ReactiveBluetooth.Android.Central
 
         public CentralManager()
         {
-            _world = SimulatedWorld.Current;
+            _world = SimulatedWorld.Reload();
         }
 
         public IObservable<ManagerState> State()

@@ -13,7 +13,7 @@ namespace ReactiveBluetooth.Simulation
         /// <summary>Environment variable naming the devices file; unset -> the devices.json embedded in this assembly.</summary>
         public const string DevicesFileVariable = "ACE_DEVICES";
 
-        private static readonly Lazy<SimulatedWorld> LazyCurrent = new Lazy<SimulatedWorld>(Load);
+        private static volatile SimulatedWorld _current;
         private readonly List<Guid> _advertisements = new List<Guid>();
 
         private SimulatedWorld(DevicesFile file)
@@ -24,7 +24,10 @@ namespace ReactiveBluetooth.Simulation
             Gateways = (file.Gateways ?? new List<GatewayData>()).Select(x => new SimulatedGateway(x, this)).ToList();
         }
 
-        public static SimulatedWorld Current => LazyCurrent.Value;
+        /// <summary>The world of the phone's latest Bluetooth start (each CentralManager reads the devices file anew).</summary>
+        public static SimulatedWorld Current => _current ?? Reload();
+
+        internal static SimulatedWorld Reload() => _current = Load();
 
         public ManagerState CentralState { get; }
         public ManagerState PeripheralState { get; }
