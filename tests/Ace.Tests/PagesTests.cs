@@ -57,6 +57,7 @@ namespace Ace.Tests
         public async Task EveryRegisteredPage_LoadsItsXaml_AndGetsItsViewModel()
         {
             Environment.SetEnvironmentVariable("ACE_SETTINGS", Path.Combine(Path.GetTempPath(), $"ace-pages-{Guid.NewGuid()}.json"));
+            Environment.SetEnvironmentVariable("ACE_CLOUD_URL", "http://127.0.0.1:9/"); // no page reaches the production cloud
             var app = new App(new Platform());
             var navigation = app.Container.Resolve<INavigationService>();
 
@@ -94,6 +95,7 @@ namespace Ace.Tests
                     Assert.Equal(new[] { "InstallHistoryViewModel", "ReplaceHistoryViewModel" }, tabs.Children.Select(x => x.BindingContext?.GetType().Name));
             }
             Environment.SetEnvironmentVariable("ACE_SETTINGS", null);
+            Environment.SetEnvironmentVariable("ACE_CLOUD_URL", null);
         }
     }
 }
