@@ -18,7 +18,7 @@ namespace Ace.Droid.Tests
     [Collection("Phone")]
     public class InstallTests
     {
-        // the gateway that starts with an empty whitelist, and BattBytes 1 and 2 of the devices file
+        // the gateway that starts with an empty whitelist, and BattBytes 1, 2 (cabinet 1) and 3 (cabinet 2) of the devices file
         private const string GatewayMac = "0123456789AC";
         private const string GatewayCode = "http://x/gw/NG1801000002/0123456789AC";
         private static readonly string[] BatteryCodes = { "http://x/b/BB1704000001/C4BE84A10001", "http://x/b/BB1704000002/C4BE84A10002" };
@@ -36,13 +36,13 @@ namespace Ace.Droid.Tests
             return report;
         }
 
-        // signed in by the link: site (1 power domain), gateway scanned, a 1 x 2 cabinet (refused with 3 strings, taken with 1)
+        // signed in by the link: site (1 power domain, 2 cabinets), gateway scanned, cabinet 1 a 1 x 2 (refused with 3 strings, taken with 1)
         private static Screen ToInstallBatteries(Phone phone, string site)
         {
             var screen = new Screen(phone);
             Do(screen, "Change customer", "Continue");
             Do(screen, "(SiteSetupPage)", "1=" + site, "Take photo", "Next");
-            Do(screen, "(PowerDomainsSetupPage)", "Next");
+            Do(screen, "(PowerDomainsSetupPage)", "3", "Next"); // 2 cabinets
             Do(screen, "(PowerDomainConfigurationPage)", "Select gateway");
             Do(screen, "(GatewaySelectPage)", "Scan QR code");
             Do(screen, "(GatewayScanPage)", "scan " + GatewayCode);
@@ -79,18 +79,28 @@ namespace Ace.Droid.Tests
                 StartTests.WaitFor(() => screen.Show(log).Split('\n').Count(l => l.EndsWith("| HasBattery")) == 2);
                 Do(screen, "(InstallBatteriesPage)", "Next");
                 Shown(screen, "(ElectricalSetupPage)"); // the report as kept when the step is left
-                var kept = Report(phone, "Site T4").Site.PowerDomains.Single().Cabinets.Single().Batteries;
+                var kept = Report(phone, "Site T4").Site.PowerDomains.Single().Cabinets.First().Batteries;
                 Assert.All(kept, b => Assert.Equal(InstallStatus.Installed, b.InstallStatus));
                 Do(screen, "(ElectricalSetupPage)", "Verified", "Next"); // no photo: a warning at Finalize
                 Do(screen, "(VentilationTubesPage)", "Yes", "Take photo", "Next");
                 // the gateway's whitelist is written on the ConfigurationPage, which then goes on by itself
                 Shown(screen, "(ConfigurationPage)");
+                Do(screen, "Cabinet 2", "1", "10", "19", "Take photo", "Next"); // 1 x 1, all photos taken
+                Do(screen, "(PlaceTempSensorPage)", "Yes", "Take photo", "Next");
+                Configure(screen, "position 1", "C4BE84A10003", "BB1704000003");
+                Do(screen, "position 1 | HasBattery", "Next");
+                Do(screen, "(ElectricalSetupPage)", "Verified", "Take photo", "Next");
+                Do(screen, "(VentilationTubesPage)", "Yes", "Take photo", "Next");
                 StartTests.WaitFor(() => screen.Show(log).Contains("(PhotoSummaryPage)"));
-                Assert.Equal(new[] { ("BB1704000001", "C4BE84A10001"), ("BB1704000002", "C4BE84A10002") },
+                // the second cabinet's batteries are added to the whitelist in force
+                Assert.Equal(new[] { ("BB1704000001", "C4BE84A10001"), ("BB1704000002", "C4BE84A10002"), ("BB1704000003", "C4BE84A10003") },
                     SimulatedWorld.Current.Gateway(GatewayMac).Committed.Select(x => (x.Serial, x.Mac)).OrderBy(x => x));
 
                 Do(screen, "(PhotoSummaryPage)", "Next");
-                Do(screen, "(FinalizePage)", "Electrical Setup");
+                var cabinets = Shown(screen, "(FinalizePage)").Split("Cabinet 2"); // each cabinet judged by its own photos
+                Assert.Contains("Electrical Setup | needs attention", cabinets[0]);
+                Assert.DoesNotContain("needs attention", cabinets[1]);
+                screen.Do("Electrical Setup");
                 Assert.Contains("Missing photo", Shown(screen, "(InfoPage)"));
                 screen.Do("OK");
                 Do(screen, "(FinalizePage)", "Send report");
@@ -104,7 +114,8 @@ namespace Ace.Droid.Tests
                 Assert.Contains("BB1704000001", json);
                 Assert.Contains("BB1704000002", json);
                 Assert.Contains("55.6761", json);
-                Assert.Equal(5, Directory.GetFiles(Path.Combine(cloud, "media", report.Site.Id.ToString())).Length);
+                Assert.Contains("BB1704000003", json);
+                Assert.Equal(9, Directory.GetFiles(Path.Combine(cloud, "media", report.Site.Id.ToString())).Length);
                 phone.Close();
             }
             finally

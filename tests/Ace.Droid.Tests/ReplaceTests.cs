@@ -32,13 +32,18 @@ namespace Ace.Droid.Tests
 
         private static CloudService Cloud() => new CloudService(new HttpService(new ProductionHttpServiceOption()), new ProductionCloudServiceOption());
 
-        // a done install in the cloud, uploaded as the app uploads it: BattBytes 1 and 2 on a 1 x 2 cabinet behind the gateway
+        private static Cabinet Cabinet(int number, string mac, string serial)
+        {
+            var cabinet = new Cabinet { Name = "Cabinet " + number, Shelves = 1, BatteriesPerShelf = 1, Strings = 1, BatteriesPerString = 1, GatewayConfigured = true };
+            cabinet.Batteries.Add(new Battery { ShelfNumber = 1, PositionOnShelf = 1, StringNumber = 1, PositionInString = 1, MacAddress = mac, SerialNumber = serial, InstallStatus = InstallStatus.Installed, ConfirmedGatewayConnection = true });
+            return cabinet;
+        }
+
+        // a done install in the cloud, uploaded as the app uploads it: BattBytes 1 and 2 in two 1 x 1 cabinets behind the gateway
         private static Guid UploadInstalledSite(string name)
         {
-            var cabinet = new Cabinet { Name = "Cabinet 1", Shelves = 1, BatteriesPerShelf = 2, Strings = 1, BatteriesPerString = 2, GatewayConfigured = true };
-            cabinet.Batteries.Add(new Battery { ShelfNumber = 1, PositionOnShelf = 1, StringNumber = 1, PositionInString = 1, MacAddress = "C4BE84A10001", SerialNumber = "BB1704000001", InstallStatus = InstallStatus.Installed, ConfirmedGatewayConnection = true });
-            cabinet.Batteries.Add(new Battery { ShelfNumber = 1, PositionOnShelf = 2, StringNumber = 1, PositionInString = 2, MacAddress = "C4BE84A10002", SerialNumber = "BB1704000002", InstallStatus = InstallStatus.Installed, ConfirmedGatewayConnection = true });
-            var site = new Site { Name = name, Status = SiteStatusTypes.Done, ReportType = ReportType.Install, PowerDomains = { new PowerDomain { Name = "Power Domain 1", GatewayMacAddress = GatewayMac, GatewaySerialNumber = "NG1801000001", Cabinets = { cabinet } } } };
+            var cabinets = new[] { Cabinet(1, "C4BE84A10001", "BB1704000001"), Cabinet(2, "C4BE84A10002", "BB1704000002") };
+            var site = new Site { Name = name, Status = SiteStatusTypes.Done, ReportType = ReportType.Install, PowerDomains = { new PowerDomain { Name = "Power Domain 1", GatewayMacAddress = GatewayMac, GatewaySerialNumber = "NG1801000001", Cabinets = cabinets.ToList() } } };
             var reportService = new ReportService(CrossDeviceInfo.Current);
             var id = Guid.NewGuid();
             var token = Cloud().Authenticate("1234", CancellationToken.None).Result.Item1.AuthCode;
@@ -64,7 +69,8 @@ namespace Ace.Droid.Tests
             try
             {
                 var screen = SignedIn(phone);
-                Do(screen, "(ConfigureReplacePage)", "Scan QR code");
+                Assert.DoesNotContain("Step", Shown(screen, "(ConfigureReplacePage)")); // the replace flow counts no steps
+                screen.Do("Scan QR code");
                 Do(screen, "(BatteryScanPage)", "scan http://x/b/BB1704000001/C4BE84A10001");
                 Do(screen, "entry: BB1704000001", "Next");
                 Do(screen, "Complete", "Continue");
@@ -84,7 +90,7 @@ namespace Ace.Droid.Tests
                 Report report = null;
                 phone.OnMainThread(() => report = ((PrismApplication)phone.Application).Container.Resolve<IDataService>().LoadReports().Single(r => r.Site.Name == "Site T5"));
                 Assert.Equal(("BB1704000001", SiteStatusTypes.Uploaded), (report.ReplaceBatterySerialNumber, report.Site.Status));
-                var batteries = report.Site.PowerDomains.Single().Cabinets.Single().Batteries;
+                var batteries = report.Site.PowerDomains.Single().Cabinets.First().Batteries;
                 Assert.Equal(InstallStatus.Removed, batteries.Single(b => b.SerialNumber == "BB1704000001").InstallStatus);
                 Assert.Equal(InstallStatus.Installed, batteries.Single(b => b.SerialNumber == "BB1704000003").InstallStatus);
 

@@ -63,7 +63,7 @@ namespace Ace.Droid.Tests
             var pin = On<PinCodeViewModel>(phone, screen);
             StartTests.WaitFor(() => pin.DisplayState == Ace.ViewModel.Common.DisplayState.UserInfo);
             On<PinCodeViewModel>(phone, screen, "Continue");
-            On<SiteSetupViewModel>(phone, screen, "1=History site", "Next");
+            On<SiteSetupViewModel>(phone, screen, "1=History site", "12=Key under the mat", "Next");
             On<PowerDomainsSetupViewModel>(phone, screen, "back");
             On<SiteSetupViewModel>(phone, screen, "back");
 
@@ -71,7 +71,10 @@ namespace Ace.Droid.Tests
             On<InstallHistoryViewModel>(phone, screen, "tab Replace");
             Assert.Empty(On<ReplaceHistoryViewModel>(phone, screen, "tab Install").Reports);
             On<InstallHistoryViewModel>(phone, screen, "History site");
-            Assert.Equal("History site", On<SiteSetupViewModel>(phone, screen, "back").SiteIdName.Value);
+            var resumed = On<SiteSetupViewModel>(phone, screen, "Next"); // saved again as shown
+            Assert.Equal(("History site", "Key under the mat", "Northwind Telecom"), (resumed.SiteIdName.Value, resumed.Comments, resumed.Company));
+            On<PowerDomainsSetupViewModel>(phone, screen, "back");
+            On<SiteSetupViewModel>(phone, screen, "back");
 
             // Finalize marks it done; the history then opens its report page, which uploads it
             var report = data.LoadReports().Single();
@@ -84,7 +87,7 @@ namespace Ace.Droid.Tests
             StartTests.WaitFor(() => reportPage.Status == Status.Complete);
             Assert.Equal(SiteStatusTypes.Uploaded, data.LoadReports().Single().Site.Status);
             var cloud = Path.Combine(Path.GetDirectoryName(Phone.DataFolder), "cloud", "reports", report.Site.Id + ".json");
-            Assert.True(File.Exists(cloud));
+            Assert.Contains("Key under the mat", File.ReadAllText(cloud));
 
             On<ReportViewModel>(phone, screen, "Close");
             On<InstallHistoryViewModel>(phone, screen, "Delete");

@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Input;
+using Ace.Api.Services;
 using Ace.Droid;
 using Ace.ViewModel.Common;
 using Ace.ViewModel.Start;
@@ -100,9 +101,14 @@ namespace Ace.Droid.Tests
             phone.Close();
         }
 
+        // the link's pin signs in, not the one stored (Contoso Power's), and is stored on Continue
         [Fact]
         public void InstallLinkOpensThePinPageWithThePinAndSignsIn()
         {
+            var stored = Phone.Start<MainActivity>();
+            var settings = SignInTests.Resolve<ISettingsService>(stored);
+            settings.PinCode = "5678";
+            stored.Close();
             var phone = Phone.Start<MainActivity>("aceonsite://install/1234");
 
             WaitFor(() => Shown(phone)?.BindingContext is PinCodeViewModel pin && pin.DisplayState == DisplayState.UserInfo);
@@ -110,6 +116,10 @@ namespace Ace.Droid.Tests
             Assert.Equal("1234", viewModel.PinCode);
             Assert.Equal(Ace.Payload.Common.Mode.Install, viewModel.Mode);
             Assert.Equal("Northwind Telecom", viewModel.CompanyName);
+            var screen = new Screen(phone);
+            Assert.DoesNotContain("UserInfo", Driving.Shown(screen, "Change customer")); // the state shows through its labels only
+            screen.Do("Continue");
+            WaitFor(() => SignInTests.Resolve<ISettingsService>(phone).PinCode == "1234");
             phone.Close();
         }
     }

@@ -202,7 +202,7 @@ namespace ReactiveBluetooth.Simulation
                     _staged = _staged.Where(x => removed.All(r => r.Mac != x.Mac)).ToList();
                     break;
                 case "battbytes_discard":
-                    _staged = new List<WhitelistEntry>();
+                    _staged = _committed.ToList();
                     break;
                 case "battbytes_load":
                     _staged = _committed.ToList();

@@ -135,7 +135,7 @@ namespace Ace.ViewModel.Common
                 DisplayCancel = true;
             }
 
-            if (!string.IsNullOrEmpty(_settingsService.PinCode) && !string.IsNullOrWhiteSpace(_settingsService.PinCode))
+            if (pinCodePayload?.PinCode == null && !string.IsNullOrEmpty(_settingsService.PinCode) && !string.IsNullOrWhiteSpace(_settingsService.PinCode))
             {
                 PinCode = _settingsService.PinCode;
                 LoginTask(_settingsService.PinCode);

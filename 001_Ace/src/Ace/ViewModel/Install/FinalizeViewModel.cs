@@ -102,17 +102,17 @@ namespace Ace.ViewModel.Install
                 foreach (var cabinet in powerDomain.Cabinets)
                 {
                     // display warning for cabinets
-                    var batteries = CurrentCabinet.Batteries;
+                    var batteries = cabinet.Batteries;
                     if (batteries == null) throw new Exception($"No configured batteries for cabinet {cabinet.Id}!!!");
                     var batteriesAddedWithWarning = batteries.Any(x => x.AddedWithWarning);
                     var batteriesNotInGateway = batteries.Any(x => !x.ConfirmedGatewayConnection);
-                    var ventilationTubeNeedsAttention = !CurrentCabinet.Pictures.ContainsKey(AceViews.VentilationTubes.Id) && cabinet.VentilationTubesInstalled;
-                    var tempSensorPlacementNeedsAttention = !CurrentCabinet.Pictures.ContainsKey(AceViews.PlaceTempSensor.Id);
-                    var electricalMaterialNeedsAttention = !CurrentCabinet.Pictures.ContainsKey(AceViews.ElectricalSetup.Id);
-                    var cabinetNeedsAttention = (!CurrentCabinet.Pictures.ContainsKey(AceViews.Cabinet.Id) || batteriesAddedWithWarning);
+                    var ventilationTubeNeedsAttention = !cabinet.Pictures.ContainsKey(AceViews.VentilationTubes.Id) && cabinet.VentilationTubesInstalled;
+                    var tempSensorPlacementNeedsAttention = !cabinet.Pictures.ContainsKey(AceViews.PlaceTempSensor.Id);
+                    var electricalMaterialNeedsAttention = !cabinet.Pictures.ContainsKey(AceViews.ElectricalSetup.Id);
+                    var cabinetNeedsAttention = (!cabinet.Pictures.ContainsKey(AceViews.Cabinet.Id) || batteriesAddedWithWarning);
 
                     var cabinetItem = new Item(cabinet.Name, cabinetNeedsAttention, Item.TableID.Cabinet);
-                    if (!CurrentCabinet.Pictures.ContainsKey(AceViews.Cabinet.Id)) cabinetItem.Warnings.Add(missingPhotoString);
+                    if (!cabinet.Pictures.ContainsKey(AceViews.Cabinet.Id)) cabinetItem.Warnings.Add(missingPhotoString);
                     var installBatteryItem = new Item(AceViews.InstallBatteries.Title, false, Item.TableID.CabinetComponent);
                     if (batteriesAddedWithWarning) installBatteryItem.Warnings.Add(_languageHelper.Get(LanguageKeys.Finalize.BatteriesAddedWithWarning));
                     if (batteriesNotInGateway) installBatteryItem.Warnings.Add(_languageHelper.Get(LanguageKeys.Finalize.BatteriesNotConfiguredInGateway));

@@ -96,7 +96,7 @@ namespace Ace.ViewModel.Replace
 
             if (reportPayload != null)
 		    {
-		        PowerDomain powerDomain = reportPayload.Report.Site.PowerDomains.FirstOrDefault(x => x.Cabinets.All(y => y.Batteries.Any(z => z.SerialNumber == reportPayload.Report.ReplaceBatterySerialNumber)));
+		        PowerDomain powerDomain = reportPayload.Report.Site.PowerDomains.FirstOrDefault(x => x.Cabinets.Any(y => y.Batteries.Any(z => z.SerialNumber == reportPayload.Report.ReplaceBatterySerialNumber)));
 
 		        Cabinet myCabinet = powerDomain?.Cabinets.FirstOrDefault(y => y.Batteries.Any(z => z.SerialNumber == reportPayload.Report.ReplaceBatterySerialNumber));
 
@@ -123,7 +123,7 @@ namespace Ace.ViewModel.Replace
 
 	    private async Task Update(Site site)
 	    {
-	        PowerDomain powerDomain = site?.PowerDomains.FirstOrDefault(x => x.Cabinets.All(y => y.Batteries.Any(z => z.SerialNumber == _batterySerialNumber)));
+	        PowerDomain powerDomain = site?.PowerDomains.FirstOrDefault(x => x.Cabinets.Any(y => y.Batteries.Any(z => z.SerialNumber == _batterySerialNumber)));
 
 	        Cabinet myCabinet = powerDomain?.Cabinets.FirstOrDefault(y => y.Batteries.Any(z => z.SerialNumber == _batterySerialNumber));
 

@@ -133,6 +133,8 @@ namespace Ace.ViewModel.Install
                 SiteIdName.Value = CurrentSite.Name;
                 SitePositionLatitude = CurrentSite.PositionLatitude;
                 SitePositionLongitude = CurrentSite.PositionLongitude;
+                Comments = CurrentSite.Comment;
+                Company = CurrentSite.Company;
                 NumberOfPowerDomains = CurrentSite.PowerDomains.Count();
             }
 
