@@ -127,14 +127,8 @@ namespace Xamarin.Forms
 			else MainThread.Post(_ => action(), null);
 		}
 
-		// nothing to open: the uris asked for are kept (and written out) for the host to show
-		public static readonly List<Uri> OpenedUris = new List<Uri>();
-
-		public static void OpenUri(Uri uri)
-		{
-			lock (OpenedUris) OpenedUris.Add(uri);
-			Console.WriteLine("[open] " + uri);
-		}
+		// nothing to open: the uri asked for is written out for the host (the console is the phone's screen)
+		public static void OpenUri(Uri uri) => Console.WriteLine("[open] " + uri);
 	}
 
 	public static class DependencyService

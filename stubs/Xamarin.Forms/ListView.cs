@@ -1,4 +1,4 @@
-// Stands in for Xamarin.Forms ListView, cells and DataTemplate: one templated cell per item, selection, tapping, pull-to-refresh.
+// Stands in for Xamarin.Forms ListView, cells and DataTemplate: one templated cell per item, tapping a row, pull-to-refresh state.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -12,21 +12,14 @@ namespace Xamarin.Forms
 	{
 		readonly Func<object> _loadTemplate;
 		public DataTemplate() { }
-		public DataTemplate(Type type) : this(() => Activator.CreateInstance(type)) { }
 		public DataTemplate(Func<object> loadTemplate) { _loadTemplate = loadTemplate; }
 		public object CreateContent() => _loadTemplate?.Invoke() ?? throw new InvalidOperationException("The DataTemplate has no content.");
 	}
 
 	public abstract class Cell : Element
 	{
-		public static readonly BindableProperty IsEnabledProperty = BindableProperty.Create(nameof(IsEnabled), typeof(bool), typeof(Cell), true);
-		public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty); set => SetValue(IsEnabledProperty, value); }
-		public event EventHandler Tapped;
 		// a group's header cell when the list is grouped
 		public bool IsGroupHeader { get; internal set; }
-
-		protected virtual void OnTapped() => Tapped?.Invoke(this, EventArgs.Empty);
-		internal void SendTapped() => OnTapped();
 	}
 
 	[ContentProperty("View")]
@@ -44,16 +37,13 @@ namespace Xamarin.Forms
 	public class TextCell : Cell
 	{
 		public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(TextCell), null);
-		public static readonly BindableProperty DetailProperty = BindableProperty.Create(nameof(Detail), typeof(string), typeof(TextCell), null);
 
 		public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
-		public string Detail { get => (string)GetValue(DetailProperty); set => SetValue(DetailProperty, value); }
 	}
 
 	public class ItemTappedEventArgs : EventArgs
 	{
-		public ItemTappedEventArgs(object group, object item) { Group = group; Item = item; }
-		public object Group { get; }
+		public ItemTappedEventArgs(object item) { Item = item; }
 		public object Item { get; }
 	}
 
@@ -65,7 +55,6 @@ namespace Xamarin.Forms
 			propertyChanged: (b, o, n) => ((ListView)b).Rebuild());
 		public static readonly BindableProperty IsGroupingEnabledProperty = BindableProperty.Create(nameof(IsGroupingEnabled), typeof(bool), typeof(ListView), false,
 			propertyChanged: (b, o, n) => ((ListView)b).Rebuild());
-		public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(ListView), null, BindingMode.OneWayToSource);
 		public static readonly BindableProperty IsPullToRefreshEnabledProperty = BindableProperty.Create(nameof(IsPullToRefreshEnabled), typeof(bool), typeof(ListView), false);
 		public static readonly BindableProperty IsRefreshingProperty = BindableProperty.Create(nameof(IsRefreshing), typeof(bool), typeof(ListView), false, BindingMode.TwoWay);
 		public static readonly BindableProperty RefreshCommandProperty = BindableProperty.Create(nameof(RefreshCommand), typeof(ICommand), typeof(ListView), null);
@@ -74,7 +63,6 @@ namespace Xamarin.Forms
 		public DataTemplate ItemTemplate { get => (DataTemplate)GetValue(ItemTemplateProperty); set => SetValue(ItemTemplateProperty, value); }
 		public bool IsGroupingEnabled { get => (bool)GetValue(IsGroupingEnabledProperty); set => SetValue(IsGroupingEnabledProperty, value); }
 		public BindingBase GroupDisplayBinding { get; set; }
-		public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
 		public bool IsPullToRefreshEnabled { get => (bool)GetValue(IsPullToRefreshEnabledProperty); set => SetValue(IsPullToRefreshEnabledProperty, value); }
 		public bool IsRefreshing { get => (bool)GetValue(IsRefreshingProperty); set => SetValue(IsRefreshingProperty, value); }
 		public ICommand RefreshCommand { get => (ICommand)GetValue(RefreshCommandProperty); set => SetValue(RefreshCommandProperty, value); }
@@ -85,7 +73,6 @@ namespace Xamarin.Forms
 		readonly List<INotifyCollectionChanged> _watched = new List<INotifyCollectionChanged>();
 
 		// the cells on screen: one per item (grouped: each group's header cell, then its items' cells)
-		public IReadOnlyList<Cell> TemplatedItems => _cells;
 		internal override IEnumerable<Element> LogicalChildren => base.LogicalChildren.Concat(_cells);
 
 		void SourceChanged(IEnumerable old, IEnumerable items) => Rebuild();
@@ -132,29 +119,7 @@ namespace Xamarin.Forms
 			return cell;
 		}
 
-		object GroupOf(object item)
-		{
-			if (!IsGroupingEnabled || ItemsSource == null) return null;
-			foreach (var group in ItemsSource)
-				if (group is IEnumerable e && e.Cast<object>().Contains(item)) return group;
-			return null;
-		}
-
-		// the user taps a row: it becomes the selected item , then the cell and ItemTapped are raised
-		public void SendItemTapped(object item)
-		{
-			var cell = _cells.FirstOrDefault(c => !c.IsGroupHeader && Equals(c.BindingContext, item));
-			if (cell != null && !cell.IsEnabled) return;
-			SelectedItem = item;
-			cell?.SendTapped();
-			ItemTapped?.Invoke(this, new ItemTappedEventArgs(GroupOf(item), item));
-		}
-
-		// the user pulls the list down
-		public void BeginRefresh()
-		{
-			IsRefreshing = true;
-			if (RefreshCommand?.CanExecute(null) == true) RefreshCommand.Execute(null);
-		}
+		// the user taps a row
+		public void SendItemTapped(object item) => ItemTapped?.Invoke(this, new ItemTappedEventArgs(item));
 	}
 }

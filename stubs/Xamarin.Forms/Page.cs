@@ -11,15 +11,6 @@ namespace Xamarin.Forms
 	{
 		IReadOnlyList<Page> NavigationStack { get; }
 		IReadOnlyList<Page> ModalStack { get; }
-		void InsertPageBefore(Page page, Page before);
-		void RemovePage(Page page);
-		Task PushAsync(Page page);
-		Task PushAsync(Page page, bool animated);
-		Task<Page> PopAsync();
-		Task<Page> PopAsync(bool animated);
-		Task PopToRootAsync();
-		Task PopToRootAsync(bool animated);
-		Task PushModalAsync(Page page);
 		Task PushModalAsync(Page page, bool animated);
 		Task<Page> PopModalAsync();
 		Task<Page> PopModalAsync(bool animated);
@@ -31,8 +22,6 @@ namespace Xamarin.Forms
 
 		public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
 
-		public event EventHandler Appearing;
-		public event EventHandler Disappearing;
 		internal bool IsAppeared { get; private set; }
 		public INavigation Navigation { get; }
 
@@ -53,7 +42,6 @@ namespace Xamarin.Forms
 			if (IsAppeared) return;
 			IsAppeared = true;
 			OnAppearing();
-			Appearing?.Invoke(this, EventArgs.Empty);
 			ShownChild?.SendAppearing();
 		}
 
@@ -63,7 +51,6 @@ namespace Xamarin.Forms
 			ShownChild?.SendDisappearing();
 			IsAppeared = false;
 			OnDisappearing();
-			Disappearing?.Invoke(this, EventArgs.Empty);
 		}
 
 		// the hardware back button: the page may handle it, else the navigation page pops / the modal closes
@@ -124,12 +111,8 @@ namespace Xamarin.Forms
 	public class NavigationPage : Page
 	{
 		public static readonly BindableProperty BackButtonTitleProperty = BindableProperty.CreateAttached("BackButtonTitle", typeof(string), typeof(Page), null);
-		public static readonly BindableProperty HasNavigationBarProperty = BindableProperty.CreateAttached("HasNavigationBar", typeof(bool), typeof(Page), true);
 
-		public static string GetBackButtonTitle(BindableObject page) => (string)page.GetValue(BackButtonTitleProperty);
 		public static void SetBackButtonTitle(BindableObject page, string value) => page.SetValue(BackButtonTitleProperty, value);
-		public static bool GetHasNavigationBar(BindableObject page) => (bool)page.GetValue(HasNavigationBarProperty);
-		public static void SetHasNavigationBar(BindableObject page, bool value) => page.SetValue(HasNavigationBarProperty, value);
 
 		readonly List<Page> _stack = new List<Page>();
 		internal IReadOnlyList<Page> Stack => _stack;
@@ -140,7 +123,6 @@ namespace Xamarin.Forms
 		public NavigationPage(Page root) { PushAsync(root); }
 
 		public Page CurrentPage => _stack.LastOrDefault();
-		public Page RootPage => _stack.FirstOrDefault();
 		internal override Page ShownChild => CurrentPage;
 		internal override IEnumerable<Element> LogicalChildren => base.LogicalChildren.Concat(_stack);
 
@@ -169,34 +151,6 @@ namespace Xamarin.Forms
 			RemoveChild(page);
 			Popped?.Invoke(this, new NavigationEventArgs(page));
 			return Task.FromResult(page);
-		}
-
-		public Task PopToRootAsync() => PopToRootAsync(true);
-
-		public Task PopToRootAsync(bool animated)
-		{
-			if (_stack.Count <= 1) return Task.CompletedTask;
-			var top = CurrentPage;
-			var removed = _stack.Skip(1).ToList();
-			_stack.RemoveRange(1, _stack.Count - 1);
-			OnPropertyChanged(nameof(CurrentPage));
-			if (IsAppeared) { top.SendDisappearing(); CurrentPage.SendAppearing(); }
-			foreach (var page in removed) RemoveChild(page);
-			return Task.CompletedTask;
-		}
-
-		internal void InsertPageBefore(Page page, Page before)
-		{
-			var i = _stack.IndexOf(before);
-			if (i < 0) throw new ArgumentException("before must be a child of the NavigationPage", nameof(before));
-			_stack.Insert(i, page);
-			AddChild(page);
-		}
-
-		internal void RemovePage(Page page)
-		{
-			if (page == CurrentPage) { PopAsync(); return; }
-			if (_stack.Remove(page)) RemoveChild(page);
 		}
 
 		protected override bool OnBackButtonPressed()
@@ -248,7 +202,7 @@ namespace Xamarin.Forms
 
 	public class TabbedPage : MultiPage<Page> { }
 
-	// a page's Navigation: pushes go to the navigation page the page sits in, modals to the application's modal stack
+	// a page's Navigation: the stack of the navigation page the page sits in; modals go to the application's modal stack
 	class PageNavigation : INavigation
 	{
 		readonly Page _page;
@@ -264,20 +218,10 @@ namespace Xamarin.Forms
 			}
 		}
 
-		NavigationPage RequireOwner => Owner ?? throw new InvalidOperationException("PushAsync is not supported globally on Android, please use a NavigationPage.");
 		static Application App => Application.Current ?? throw new InvalidOperationException("No Application to hold the modal stack.");
 
 		public IReadOnlyList<Page> NavigationStack => Owner?.Stack ?? (IReadOnlyList<Page>)new Page[0];
 		public IReadOnlyList<Page> ModalStack => Application.Current?.ModalStack ?? (IReadOnlyList<Page>)new Page[0];
-		public void InsertPageBefore(Page page, Page before) => RequireOwner.InsertPageBefore(page, before);
-		public void RemovePage(Page page) => RequireOwner.RemovePage(page);
-		public Task PushAsync(Page page) => RequireOwner.PushAsync(page);
-		public Task PushAsync(Page page, bool animated) => RequireOwner.PushAsync(page, animated);
-		public Task<Page> PopAsync() => RequireOwner.PopAsync();
-		public Task<Page> PopAsync(bool animated) => RequireOwner.PopAsync(animated);
-		public Task PopToRootAsync() => RequireOwner.PopToRootAsync();
-		public Task PopToRootAsync(bool animated) => RequireOwner.PopToRootAsync(animated);
-		public Task PushModalAsync(Page page) => App.PushModal(page);
 		public Task PushModalAsync(Page page, bool animated) => App.PushModal(page);
 		public Task<Page> PopModalAsync() => App.PopModal();
 		public Task<Page> PopModalAsync(bool animated) => App.PopModal();

@@ -72,17 +72,12 @@ namespace Xamarin.Forms
 	public struct LayoutOptions
 	{
 		public LayoutOptions(LayoutAlignment alignment, bool expands) { Alignment = alignment; Expands = expands; }
-		public LayoutAlignment Alignment { get; set; }
-		public bool Expands { get; set; }
+		public LayoutAlignment Alignment { get; }
+		public bool Expands { get; }
 		public static readonly LayoutOptions Start = new LayoutOptions(LayoutAlignment.Start, false);
 		public static readonly LayoutOptions Center = new LayoutOptions(LayoutAlignment.Center, false);
-		public static readonly LayoutOptions End = new LayoutOptions(LayoutAlignment.End, false);
 		public static readonly LayoutOptions Fill = new LayoutOptions(LayoutAlignment.Fill, false);
-		public static readonly LayoutOptions StartAndExpand = new LayoutOptions(LayoutAlignment.Start, true);
-		public static readonly LayoutOptions CenterAndExpand = new LayoutOptions(LayoutAlignment.Center, true);
-		public static readonly LayoutOptions EndAndExpand = new LayoutOptions(LayoutAlignment.End, true);
 		public static readonly LayoutOptions FillAndExpand = new LayoutOptions(LayoutAlignment.Fill, true);
-		public override string ToString() => Alignment + (Expands ? "AndExpand" : "");
 	}
 
 	public enum GridUnitType { Absolute, Star, Auto }

@@ -140,7 +140,6 @@ namespace Xamarin.Forms
 		public event EventHandler CanExecuteChanged;
 		public bool CanExecute(object parameter) => _canExecute?.Invoke(parameter) ?? true;
 		public void Execute(object parameter) => _execute(parameter);
-		public void ChangeCanExecute() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
 	}
 
 	// headless animations: the end value is set at once

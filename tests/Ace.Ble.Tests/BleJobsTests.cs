@@ -6,8 +6,6 @@ using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using System.Threading;
 using System.Threading.Tasks;
-using Ace.Ble.BattByte;
-using Ace.Ble.Check;
 using Ace.Ble.Gateway;
 using Ace.Ble.Manager;
 using Ace.Ble.Operation.Gateway;
@@ -21,7 +19,8 @@ using Xunit;
 
 namespace Ace.Ble.Tests
 {
-    // Ace.Ble's jobs, joined as the app's container joins them, against the simulated devices of devices.json.
+    // Ace.Ble's error paths (the jobs themselves run through the app in Ace.Droid.Tests), joined as the app's container joins them,
+    // against the simulated devices of devices.json.
     public class BleJobsTests
     {
         private static readonly TimeSpan Limit = TimeSpan.FromSeconds(30);
@@ -41,65 +40,6 @@ namespace Ace.Ble.Tests
 
         private static IReadOnlyList<SimulatedBattByte> BattBytes => SimulatedWorld.Current.BattBytes;
         private static IReadOnlyList<SimulatedGateway> Gateways => SimulatedWorld.Current.Gateways;
-
-        [Fact]
-        public async Task ConfiguredBattByteReportsItsDataBack()
-        {
-            var battByte = BattBytes[0];
-            var done = _battByteService.BattByteConfigurationUpdated
-                .FirstAsync(x => x.Status != ConfigurationResult.ConfigurationStatus.InProgress).Timeout(Limit).ToTask();
-            _battByteService.AddBattByteConfiguration(new ConfigurationInfo(battByte.MacAddress, battByte.SerialNumber, 2, 3, 1, 7));
-            _battByteService.ConfigureBattBytesAsync();
-            var configured = await done;
-            Assert.Equal(ConfigurationResult.ConfigurationStatus.Completed, configured.Status);
-            Assert.Equal((battByte.Voltage, battByte.Temperature, "2.1.0"), (Math.Round(configured.Ocv, 3), Math.Round(configured.Temperature, 3), configured.FirmwareVersion));
-
-            var data = (await _battByteService.GetBattByteData(battByte.MacAddress, battByte.SerialNumber, CancellationToken.None)).Data;
-            Assert.Equal((2, 3, 1, 7), (data.Shelf, data.PositionOnShelf, data.String, data.PositionInString));
-            Assert.Equal(new DateTimeOffset(configured.InstallationDate.UtcDateTime.Date, TimeSpan.Zero), data.InstallationDate);
-            Assert.Equal((battByte.Voltage, "B3", "1.4.2"), (Math.Round(data.Voltage, 3), data.HardwareRevision, data.SoftwareRevision));
-            Assert.InRange(data.UpTime, 5000u, battByte.UpTime);
-
-            var unauthenticated = (await _battByteService.GetBattByteData(battByte.MacAddress, null, CancellationToken.None)).Data;
-            Assert.Equal((0, 0, DateTimeOffset.MinValue), (unauthenticated.Shelf, unauthenticated.String, unauthenticated.InstallationDate));
-            Assert.Equal((battByte.Temperature, "2.1.0"), (Math.Round(unauthenticated.Temperature, 3), unauthenticated.FirmwareRevision));
-        }
-
-        [Fact]
-        public async Task CheckReadsTheOcvOfEveryBattByte()
-        {
-            var context = new CheckStateContext(new CheckStateFactory(_battByteService));
-            var done = context.DeviceUpdated.LastOrDefaultAsync().Timeout(Limit).ToTask();
-            context.Start();
-            await done;
-            Assert.Equal(BattBytes.Select(x => (x.Name, x.Voltage)).OrderBy(x => x.Name),
-                         context.Devices.Select(x => (x.Name, Math.Round(x.Ocv, 3))).OrderBy(x => x.Name));
-        }
-
-        [Fact]
-        public async Task GatewayWhitelistEndsCommittedWithTheStringInfo()
-        {
-            var gateway = Gateways[0];
-            await Configure(gateway, new BattByteConfigurationInfo(gateway.MacAddress, gateway.SerialNumber, Infos(1, 2), true, 2, 4));
-            Assert.Equal(Entries(1, 2), gateway.Committed.Select(x => (x.Serial, x.Mac)));
-            Assert.Equal((4, 2), (gateway.BatteriesPerString.Value, gateway.StringsPerSystem.Value));
-
-            // replacing a battery: the committed whitelist is loaded, the old BattByte removed and the new one added
-            await Configure(gateway, new BattByteConfigurationInfo(gateway.MacAddress, gateway.SerialNumber, Infos(0), Infos(1), false, 2, 4));
-            Assert.Equal(Entries(2, 0), gateway.Committed.Select(x => (x.Serial, x.Mac)));
-        }
-
-        [Fact]
-        public async Task ModemConfigurationSucceedsOrFailsWithTheGatewaysReason()
-        {
-            var succeeding = ConfigureModem(Gateways[0]);
-            var failing = ConfigureModem(Gateways[1]);
-            await succeeding;
-            Assert.Equal("internet.example", (string)Gateways[0].ModemSettings["apn_setting"]);
-            var failure = await Assert.ThrowsAsync<ModemConfigurationFailedException>(() => failing);
-            Assert.Equal("No network registration", failure.FailedMessage);
-            await Task.WhenAll(Disconnected(Gateways[0]), Disconnected(Gateways[1]));
-        }
 
         [Fact]
         public async Task RemovingABattByteTheGatewayLacksIsBatteryNotPresent()
@@ -139,21 +79,11 @@ namespace Ace.Ble.Tests
             await Disconnected(gateway);
         }
 
-        private Task<GatewayModemConfigurationProgress> ConfigureModem(SimulatedGateway gateway)
-        {
-            var modem = new ModemConfigurationInfo(gateway.MacAddress, gateway.SerialNumber, "internet.example", "1234", "12345678", "user", "secret");
-            return _gatewayFactory.CreateModemConfiguration(modem)
-                .FirstAsync(x => x.CurrentOperation == GatewayModemConfigurationProgress.Operation.Success).Timeout(Limit).ToTask();
-        }
-
         // the operations disconnect in the background; the next one waits as a user would
         private static Task Disconnected(SimulatedGateway gateway) =>
             gateway.ConnectionState.FirstAsync(x => x == ConnectionState.Disconnected).Timeout(Limit).ToTask();
 
         private static List<BattByteInfo> Infos(params int[] battBytes) =>
             battBytes.Select(i => new BattByteInfo(BattBytes[i].SerialNumber, BattBytes[i].MacAddress)).ToList();
-
-        private static IEnumerable<(string, string)> Entries(params int[] battBytes) =>
-            battBytes.Select(i => (BattBytes[i].SerialNumber, BattBytes[i].MacAddress));
     }
 }

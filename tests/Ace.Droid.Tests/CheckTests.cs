@@ -11,7 +11,6 @@ using Ace.ViewModel.Check;
 using Android.Host;
 using Prism.Unity;
 using Unity;
-using Xamarin.Forms;
 using Xunit;
 using static Ace.Droid.Tests.Driving;
 
@@ -77,12 +76,22 @@ namespace Ace.Droid.Tests
 
                 screen.Do("Done");
                 Shown(screen, "(BatteryListPage)");
-                Func<int> opened = () => { lock (Device.OpenedUris) return Device.OpenedUris.Count(x => x == new Uri(Constants.OnlineManuals)); };
-                var before = opened();
-                screen.Do("Online manual");
-                Shown(screen, "! ");
-                screen.Do("Open");
-                StartTests.WaitFor(() => opened() == before + 1);
+                // the manual opens in the phone's browser, which the console (the phone's screen) shows as "[open] <url>"
+                var printed = new StringWriter();
+                var console = Console.Out;
+                var screenOut = TextWriter.Synchronized(printed);
+                Console.SetOut(screenOut);
+                try
+                {
+                    screen.Do("Online manual");
+                    Shown(screen, "! ");
+                    screen.Do("Open");
+                    StartTests.WaitFor(() => { lock (screenOut) return printed.ToString().Contains("[open] " + new Uri(Constants.OnlineManuals)); });
+                }
+                finally
+                {
+                    Console.SetOut(console);
+                }
             }
             finally
             {

@@ -24,7 +24,6 @@ namespace Android.App
         protected virtual void OnStart() { }
         protected virtual void OnResume() { }
         protected virtual void OnPause() { }
-        protected virtual void OnStop() { }
         protected virtual void OnDestroy() { }
         protected virtual void OnNewIntent(Intent intent) { }
 
@@ -39,7 +38,6 @@ namespace Android.App
         internal void PerformStart() => OnStart();
         internal void PerformResume() => OnResume();
         internal void PerformPause() => OnPause();
-        internal void PerformStop() => OnStop();
         internal void PerformDestroy() => OnDestroy();
     }
 }

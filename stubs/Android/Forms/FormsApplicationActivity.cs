@@ -1,6 +1,5 @@
 // Stands in for Xamarin.Forms.Platform.Android.FormsApplicationActivity: hosts a Forms Application and passes the activity's lifecycle and back button to it.
 using System;
-using Android.OS;
 
 namespace Xamarin.Forms.Platform.Android
 {
@@ -16,11 +15,6 @@ namespace Xamarin.Forms.Platform.Android
                 throw new InvalidOperationException("You MUST call Xamarin.Forms.Forms.Init(); prior to LoadApplication.");
             _application = application ?? throw new ArgumentNullException(nameof(application));
             Xamarin.Forms.Application.Current = application;
-        }
-
-        protected override void OnCreate(Bundle savedInstanceState)
-        {
-            base.OnCreate(savedInstanceState);
         }
 
         protected override void OnStart()

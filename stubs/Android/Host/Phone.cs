@@ -39,6 +39,7 @@ namespace Android.Host
         {
             var folder = DataFolder;
             Directory.CreateDirectory(folder);
+            // .NET on Linux answers the personal folder (SpecialFolder.Personal) from XDG_DOCUMENTS_DIR
             Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", folder);
 
             var activity = new TActivity { Intent = NewIntent(link) };
@@ -64,7 +65,6 @@ namespace Android.Host
         public void Close() => Touch(() =>
         {
             Activity.PerformPause();
-            Activity.PerformStop();
             Activity.PerformDestroy();
         });
 

@@ -106,7 +106,7 @@ namespace Android.Host
         private static string Describe(Element e)
         {
             var texts = new[] { e }.Concat(e.Descendants()).Where(d => !new[] { d }.Concat(Ancestors(d, e)).OfType<VisualElement>().Any(v => !v.IsVisible))
-                .Select(d => d is Label l ? l.Text : d is TextCell t ? string.Join(" ", t.Text, t.Detail) : d is Image i ? (i.Source as FileImageSource)?.File : null)
+                .Select(d => d is Label l ? l.Text : d is TextCell t ? t.Text : d is Image i ? (i.Source as FileImageSource)?.File : null)
                 .Where(t => !string.IsNullOrWhiteSpace(t)).Select(t => t.Trim());
             var joined = string.Join(" | ", texts);
             return joined.Length > 0 ? joined : e.AutomationId ?? e.GetType().Name;

@@ -32,7 +32,7 @@ namespace ReactiveBluetooth.Android.Peripheral
             return Observable.Return(_world.PeripheralState).Concat(Observable.Never<ManagerState>());
         }
 
-        /// <summary>Advertises the options' services from subscription until disposal.</summary>
+        /// <summary>Advertises the options' services while subscribed; no simulated device listens to them.</summary>
         public IObservable<bool> Advertise(AdvertisingOptions advertisingOptions, IList<IService> services)
         {
             return Observable.Create<bool>(observer =>
@@ -45,9 +45,8 @@ namespace ReactiveBluetooth.Android.Peripheral
                     return Disposable.Empty;
                 }
 
-                _world.StartAdvertising(advertisingOptions.ServiceUuids);
                 observer.OnNext(true);
-                return Disposable.Create(() => _world.StopAdvertising(advertisingOptions.ServiceUuids));
+                return Disposable.Empty;
             });
         }
     }

@@ -29,6 +29,9 @@ namespace ReactiveBluetooth.Simulation
         private readonly Random _random = new Random();
         private byte[] _challenge;
         private bool _authenticated;
+        // written by the app, or null: installation date [yearHi, yearLo, month, day], position [shelf, positionOnShelf, string, positionInString]
+        private byte[] _installationDate;
+        private byte[] _position;
 
         public SimulatedBattByte(BattByteData data)
             : base(data.Mac, "BB" + SimulatedWorld.NormalizeMac(data.Mac), data.Rssi, BattByteService)
@@ -43,17 +46,7 @@ namespace ReactiveBluetooth.Simulation
 
         public string SerialNumber => _data.Serial;
 
-        public double Voltage => _data.Voltage;
-
-        public double Temperature => _data.Temperature;
-
         public uint UpTime => _data.UpTime + (uint)_running.Elapsed.TotalSeconds;
-
-        /// <summary>Installation date written by the app: [yearHi, yearLo, month, day], or null.</summary>
-        public byte[] InstallationDate { get; private set; }
-
-        /// <summary>Position written by the app: [shelf, positionOnShelf, string, positionInString], or null.</summary>
-        public byte[] Position { get; private set; }
 
         protected override IList<IService> Services => _services;
 
@@ -82,9 +75,9 @@ namespace ReactiveBluetooth.Simulation
             {
                 if (!_authenticated)
                     throw new UnauthorizedAccessException("Installation data needs authentication");
-                if (Position != null)
-                    return (InstallationDate ?? new byte[4]).Concat(Position).ToArray();
-                return InstallationDate ?? new byte[0];
+                if (_position != null)
+                    return (_installationDate ?? new byte[4]).Concat(_position).ToArray();
+                return _installationDate ?? new byte[0];
             }
             throw new InvalidOperationException($"{characteristic} cannot be read");
         }
@@ -100,10 +93,10 @@ namespace ReactiveBluetooth.Simulation
             switch (value[0])
             {
                 case 0x01:
-                    InstallationDate = parameter;
+                    _installationDate = parameter;
                     return true;
                 case 0x02:
-                    Position = parameter;
+                    _position = parameter;
                     return true;
                 default:
                     return false;

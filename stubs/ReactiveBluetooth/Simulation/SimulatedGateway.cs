@@ -53,13 +53,6 @@ namespace ReactiveBluetooth.Simulation
         /// <summary>The whitelist in force.</summary>
         public IReadOnlyList<WhitelistEntry> Committed => _committed;
 
-        /// <summary>The whitelist being edited (set/add/rm since discard/load), made the one in force by commit.</summary>
-        public IReadOnlyList<WhitelistEntry> Staged => _staged;
-
-        public int? BatteriesPerString { get; private set; }
-
-        public int? StringsPerSystem { get; private set; }
-
         /// <summary>The last modem settings received (apn_setting, sim_pin, sim_puk, user, password).</summary>
         public JObject ModemSettings { get; private set; }
 
@@ -214,8 +207,6 @@ namespace ReactiveBluetooth.Simulation
                     Send(new JObject { ["type"] = "battbytes_status", ["battbytes"] = new JArray(BattByteStatuses()) });
                     return;
                 case "set_string_info":
-                    BatteriesPerString = (int?)request["batteries_per_string"];
-                    StringsPerSystem = (int?)request["strings_per_system"];
                     break;
                 case "set_modem_settings":
                     if (string.IsNullOrEmpty((string)request["apn_setting"]))

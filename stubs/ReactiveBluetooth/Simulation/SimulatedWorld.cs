@@ -14,7 +14,6 @@ namespace ReactiveBluetooth.Simulation
         public const string DevicesFileVariable = "ACE_DEVICES";
 
         private static volatile SimulatedWorld _current;
-        private readonly List<Guid> _advertisements = new List<Guid>();
 
         private SimulatedWorld(DevicesFile file)
         {
@@ -35,29 +34,11 @@ namespace ReactiveBluetooth.Simulation
         public IReadOnlyList<SimulatedGateway> Gateways { get; }
         public IEnumerable<SimulatedDevice> Devices => BattBytes.Cast<SimulatedDevice>().Concat(Gateways);
 
-        /// <summary>Service UUIDs the phone is advertising now.</summary>
-        public IReadOnlyList<Guid> Advertisements
-        {
-            get { lock (_advertisements) return _advertisements.ToList(); }
-        }
-
         public SimulatedBattByte BattByte(string macAddress) => BattBytes.FirstOrDefault(x => x.MacAddress == NormalizeMac(macAddress));
 
         public SimulatedGateway Gateway(string macAddress) => Gateways.FirstOrDefault(x => x.MacAddress == NormalizeMac(macAddress));
 
         internal static string NormalizeMac(string macAddress) => macAddress?.Replace(":", "").ToUpperInvariant();
-
-        internal void StartAdvertising(IEnumerable<Guid> serviceUuids)
-        {
-            lock (_advertisements) _advertisements.AddRange(serviceUuids ?? Enumerable.Empty<Guid>());
-        }
-
-        internal void StopAdvertising(IEnumerable<Guid> serviceUuids)
-        {
-            lock (_advertisements)
-                foreach (var uuid in serviceUuids ?? Enumerable.Empty<Guid>())
-                    _advertisements.Remove(uuid);
-        }
 
         private static SimulatedWorld Load()
         {

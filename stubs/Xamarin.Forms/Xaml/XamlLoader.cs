@@ -76,7 +76,7 @@ namespace Xamarin.Forms.Xaml
 				foreach (var attribute in element.Attributes())
 				{
 					var ns = attribute.Name.NamespaceName;
-					if (attribute.IsNamespaceDeclaration || ns == Extensions.XNs || (ns != "" && !ns.StartsWith("clr-namespace:") && !ns.StartsWith("using:") && ns != Extensions.FormsNs))
+					if (attribute.IsNamespaceDeclaration || ns == Extensions.XNs || (ns != "" && !ns.StartsWith("clr-namespace:") && ns != Extensions.FormsNs))
 						continue;
 					var (owner, name) = SplitMember(attribute.Name.LocalName, ns == "" ? element.GetDefaultNamespace() : attribute.Name.Namespace, target, attribute);
 					SetMember(target, owner, name, Value(attribute.Value, element, target, name), attribute);
@@ -168,7 +168,7 @@ namespace Xamarin.Forms.Xaml
 		static BindableProperty FindBindable(Type type, string name)
 			=> (type.GetField(name + "Property", StaticMembers)?.GetValue(null) ?? type.GetProperty(name + "Property", StaticMembers)?.GetValue(null)) as BindableProperty;
 
-		// owner != null: an attached property (Grid.Row, NavigationPage.HasNavigationBar, prism:ViewModelLocator.AutowireViewModel ...)
+		// owner != null: an attached property (prism:ViewModelLocator.AutowireViewModel ...)
 		void SetMember(object target, Type owner, string name, object value, XObject context)
 		{
 			var bindable = target as BindableObject;
@@ -197,11 +197,10 @@ namespace Xamarin.Forms.Xaml
 		object Provide(object value, object target, string property)
 			=> value is IMarkupExtension ext && !(value is BindingBase) ? ext.ProvideValue(new Services(_root, target, property)) : value;
 
-		// ----- markup extensions: {Binding ...}, {StaticResource k}, {x:Static T.M}, {x:Reference n}, {x:Type T}, {x:Null}, {prefix:Custom ...}
+		// ----- markup extensions: {Binding ...}, {StaticResource k}, {x:Reference n}, {prefix:Custom ...}
 
 		object Value(string text, XElement context, object target, string property)
 		{
-			if (text.StartsWith("{}")) return text.Substring(2);
 			if (!text.TrimStart().StartsWith("{")) return text;
 			var i = 0;
 			return Markup(text.Trim(), ref i, context, target, property);
@@ -248,26 +247,13 @@ namespace Xamarin.Forms.Xaml
 					SetMember(binding, null, key, value, context);
 				return binding;
 			}
-			if (ns == Extensions.FormsNs && (name == "StaticResource" || name == "DynamicResource"))
+			if (ns == Extensions.FormsNs && name == "StaticResource")
 				return Resource(First("Key"), context);
-			if (ns == Extensions.XNs)
+			if (ns == Extensions.XNs && name == "Reference")
 			{
-				switch (name)
-				{
-					case "Null": return null;
-					case "Type": return TypeByName(First("TypeName"), context);
-					case "Reference":
-						var refName = First("Name");
-						return _names.TryGetValue(refName, out var found) || _outerNames?.TryGetValue(refName, out found) == true
-							? found : throw Error(context, $"No element named {refName}");
-					case "Static":
-						var member = First("Member");
-						var dot = member.LastIndexOf('.');
-						var type = TypeByName(member.Substring(0, dot), context);
-						var m = member.Substring(dot + 1);
-						return type.GetField(m, StaticMembers)?.GetValue(null) ?? type.GetProperty(m, StaticMembers)?.GetValue(null)
-							?? throw Error(context, $"No static member {member}");
-				}
+				var refName = First("Name");
+				return _names.TryGetValue(refName, out var found) || _outerNames?.TryGetValue(refName, out found) == true
+					? found : throw Error(context, $"No element named {refName}");
 			}
 			var extType = ResolveType(ns + (name + "Extension")) ?? ResolveType(ns + name) ?? throw Error(context, $"Unknown markup extension {fullName}");
 			var ext = Activator.CreateInstance(extType);
@@ -287,14 +273,7 @@ namespace Xamarin.Forms.Xaml
 			throw Error(context, $"StaticResource not found for key {key}");
 		}
 
-		Type TypeByName(string prefixed, XElement context)
-		{
-			var colon = prefixed.IndexOf(':');
-			XNamespace ns = colon < 0 ? context.GetDefaultNamespace() : context.GetNamespaceOfPrefix(prefixed.Substring(0, colon));
-			return ResolveType(ns + prefixed.Substring(colon + 1)) ?? throw Error(context, $"Unknown type {prefixed}");
-		}
-
-		// xmlns: the Forms schema -> Xamarin.Forms, x: -> System primitives, "clr-namespace:N[;assembly=A]" -> N.Name in A or any loaded/referenced assembly
+		// xmlns: the Forms schema -> Xamarin.Forms, "clr-namespace:N[;assembly=A]" -> N.Name in A or any loaded/referenced assembly
 		Type ResolveType(XName name)
 		{
 			var key = name.NamespaceName + "|" + name.LocalName + "|" + _local.FullName;
@@ -302,10 +281,9 @@ namespace Xamarin.Forms.Xaml
 			Type type = null;
 			var ns = name.NamespaceName;
 			if (ns == Extensions.FormsNs) type = typeof(Element).Assembly.GetType("Xamarin.Forms." + name.LocalName);
-			else if (ns == Extensions.XNs) type = typeof(int).Assembly.GetType("System." + name.LocalName);
-			else if (ns.StartsWith("clr-namespace:") || ns.StartsWith("using:"))
+			else if (ns.StartsWith("clr-namespace:"))
 			{
-				var parts = ns.Substring(ns.IndexOf(':') + 1).Split(';');
+				var parts = ns.Substring("clr-namespace:".Length).Split(';');
 				var full = parts[0].Trim() + "." + name.LocalName;
 				var assemblyName = parts.Skip(1).Select(p => p.Trim()).FirstOrDefault(p => p.StartsWith("assembly="))?.Substring(9);
 				var candidates = new List<Assembly>();

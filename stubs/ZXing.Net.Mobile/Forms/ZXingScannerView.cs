@@ -8,8 +8,6 @@ using ZXing.Mobile;
 
 namespace ZXing.Net.Mobile.Forms
 {
-    public delegate void ScanResultDelegate(Result result);
-
     public class ZXingScannerView : View
     {
         private const int ImageSize = 300;
@@ -26,13 +24,8 @@ namespace ZXing.Net.Mobile.Forms
         public static readonly BindableProperty IsTorchOnProperty =
             BindableProperty.Create(nameof(IsTorchOn), typeof(bool), typeof(ZXingScannerView), false);
 
-        public static readonly BindableProperty ResultProperty =
-            BindableProperty.Create(nameof(Result), typeof(Result), typeof(ZXingScannerView), null, BindingMode.TwoWay);
-
         public static readonly BindableProperty ScanResultCommandProperty =
             BindableProperty.Create(nameof(ScanResultCommand), typeof(ICommand), typeof(ZXingScannerView), null);
-
-        public event ScanResultDelegate OnScanResult;
 
         public MobileBarcodeScanningOptions Options
         {
@@ -58,12 +51,6 @@ namespace ZXing.Net.Mobile.Forms
             set => SetValue(IsTorchOnProperty, value);
         }
 
-        public Result Result
-        {
-            get => (Result)GetValue(ResultProperty);
-            set => SetValue(ResultProperty, value);
-        }
-
         public ICommand ScanResultCommand
         {
             get => (ICommand)GetValue(ScanResultCommandProperty);
@@ -73,7 +60,7 @@ namespace ZXing.Net.Mobile.Forms
         /// <summary>
         /// The host holds a code in front of the camera: <paramref name="text"/> is printed as <paramref name="format"/>
         /// and the picture decoded for the formats in <see cref="Options"/>. While scanning and analyzing, a decoded code
-        /// becomes <see cref="Result"/>, raises <see cref="OnScanResult"/> and runs <see cref="ScanResultCommand"/>.
+        /// runs <see cref="ScanResultCommand"/>.
         /// Returns the result, or null when the scanner is off or does not recognize the code.
         /// </summary>
         public Result Present(string text, BarcodeFormat format = BarcodeFormat.QR_CODE)
@@ -89,8 +76,6 @@ namespace ZXing.Net.Mobile.Forms
                 return null;
             }
 
-            Result = result;
-            OnScanResult?.Invoke(result);
             var command = ScanResultCommand;
             if (command != null && command.CanExecute(result))
             {

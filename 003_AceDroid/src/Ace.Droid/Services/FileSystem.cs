@@ -6,8 +6,8 @@ using FileMode = Ace.Common.FileSystem.FileMode;
 namespace Ace.Droid.Services
 {
     /// <summary>
-    /// The app's files: documents in the app's own folder (ACE_DATA, else the personal folder), a cache folder
-    /// beside them, and read-only resources shipped with the app.
+    /// The app's files: documents in the app's personal folder, a cache folder beside them, and read-only
+    /// resources shipped with the app.
     /// </summary>
     public class FileSystem : IFileSystem
     {
@@ -66,15 +66,6 @@ namespace Ace.Droid.Services
             }
         }
 
-        private static string DataFolder
-        {
-            get
-            {
-                var folder = System.Environment.GetEnvironmentVariable("ACE_DATA");
-                return string.IsNullOrEmpty(folder)
-                    ? System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal)
-                    : folder;
-            }
-        }
+        private static string DataFolder => System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
     }
 }
