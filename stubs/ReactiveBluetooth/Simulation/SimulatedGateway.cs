@@ -194,9 +194,7 @@ namespace ReactiveBluetooth.Simulation
                     }
                     _staged = _staged.Where(x => removed.All(r => r.Mac != x.Mac)).ToList();
                     break;
-                case "battbytes_discard":
-                    _staged = _committed.ToList();
-                    break;
+                case "battbytes_discard": // drops the changes pending since the last discard/commit/load
                 case "battbytes_load":
                     _staged = _committed.ToList();
                     break;
