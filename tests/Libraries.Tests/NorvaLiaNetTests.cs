@@ -65,10 +65,10 @@ namespace Libraries.Tests
 
             Assert.Equal(HttpStatusCode.Created, (await HttpRequest.Post(url + "site?status=201", new { Id = 7 })).StatusCode);
 
-            var bin = await HttpRequest.PostBinary(url + "media", Encoding.UTF8.GetBytes("JPEGDATA"), "image/jpeg");
+            var bin = await HttpRequest.PostBinary(url + "media", Encoding.UTF8.GetBytes("JPEGDATA"), "image/jpeg", new Dictionary<string, string> { ["Authorization"] = "tok" });
             Assert.True(bin.Success);
             var echo = JsonConvert.DeserializeObject<Echo>(bin.Response);
-            Assert.Equal("POST", echo.Method);
+            Assert.Equal(("POST", "Bearer tok"), (echo.Method, echo.Auth));
             Assert.Matches("^\r\n--(-+[0-9a-f]+)\r\nContent-Disposition: form-data; name=\"file\"; filename=\"avatar.jpg\"\r\nContent-Type: image/jpeg\r\n\r\nJPEGDATA\r\n--\\1--\r\n$", echo.Body);
         }
 
@@ -76,10 +76,11 @@ namespace Libraries.Tests
         public async Task JsonRequest_GetPostDelete_SendHeadersAndReadJson()
         {
             var headers = new List<HeaderValue> { new HeaderValue { Key = "Authorization", Value = "tok" }, new HeaderValue { Key = "X-Site", Value = "42" } };
-            var get = await JsonRequest.Get<Echo>(url + "site", null, headers);
+            var handler = new HttpClientHandler(); // the caller's own handler serves more than one request
+            var get = await JsonRequest.Get<Echo>(url + "site", handler, headers);
             Assert.Equal(("GET", "/site", "Bearer tok", "42"), (get.Data.Method, get.Data.Path, get.Data.Auth, get.Data.Site));
 
-            Assert.Equal("{\"Id\":7}", (await JsonRequest.Post<Echo>(url + "site", new { Id = 7 })).Data.Body);
+            Assert.Equal("{\"Id\":7}", (await JsonRequest.Post<Echo>(url + "site", new { Id = 7 }, handler)).Data.Body);
             Assert.Equal("", (await JsonRequest.Post<Echo>(url + "site", null)).Data.Body);
 
             var del = await JsonRequest.Delete<Echo>(url + "site/7", null, headers);
@@ -131,7 +132,7 @@ namespace Libraries.Tests
         }
 
         [Fact]
-        public void Cache_FlushDropsOnlyExpiredItems_AndRefusesATakenId()
+        public void Cache_FlushDropsOnlyExpiredItems_AndReplacesATakenId()
         {
             var cache = new Cache();
             var hour = new CachePolicy();
@@ -142,7 +143,8 @@ namespace Libraries.Tests
             cache.Flush();
             Assert.Null(cache.Get("expired"));
             Assert.Equal(new object[] { 2, 3 }, new[] { cache.Get("hour"), cache.Get("permanent") });
-            Assert.Throws<ArgumentException>(() => cache.Add("hour", 4));
+            cache.Add("hour", 4);
+            Assert.Equal(4, cache.Get("hour"));
         }
 
         [Fact]

@@ -15,7 +15,7 @@ namespace norvaLia.Net
     {
         public static async Task<HttpResponse> Get(string url, HttpMessageHandler messageHandler = null, IList<HeaderValue> headers = null)
         {
-            using (var client = messageHandler == null ? new HttpClient() : new HttpClient(messageHandler))
+            using (var client = messageHandler == null ? new HttpClient() : new HttpClient(messageHandler, false))
             {
                 if (headers != null)
                 {
@@ -57,7 +57,7 @@ namespace norvaLia.Net
 
         public static async Task<HttpResponse> Post(string url, Object data, HttpMessageHandler messageHandler = null, IList<HeaderValue> headers = null)
         {
-            using (var client = messageHandler == null ? new HttpClient() : new HttpClient(messageHandler))
+            using (var client = messageHandler == null ? new HttpClient() : new HttpClient(messageHandler, false))
             {
                 if (headers != null)
                 {
@@ -100,7 +100,7 @@ namespace norvaLia.Net
                 {
                     if (kvp.Key.ToLower() == "authorization")
                     {
-                        request.Headers[kvp.Key] = new AuthenticationHeaderValue("Bearer", kvp.Value).Parameter;
+                        request.Headers[kvp.Key] = new AuthenticationHeaderValue("Bearer", kvp.Value).ToString();
                     }
                     else
                     {
@@ -109,17 +109,19 @@ namespace norvaLia.Net
                 }
             }
 
-            var requestStream = await request.GetRequestStreamAsync();
-            requestStream.Write(boundarybytes, 0, boundarybytes.Length);
+            using (var requestStream = await request.GetRequestStreamAsync())
+            {
+                requestStream.Write(boundarybytes, 0, boundarybytes.Length);
 
-            var formitem = string.Format("Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\nContent-Type: {2}\r\n\r\n", "file", "avatar.jpg", contentType);
-            var formitembytes = Encoding.UTF8.GetBytes(formitem);
+                var formitem = string.Format("Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\nContent-Type: {2}\r\n\r\n", "file", "avatar.jpg", contentType);
+                var formitembytes = Encoding.UTF8.GetBytes(formitem);
 
-            requestStream.Write(formitembytes, 0, formitembytes.Length);
-            requestStream.Write(file, 0, file.Length);
+                requestStream.Write(formitembytes, 0, formitembytes.Length);
+                requestStream.Write(file, 0, file.Length);
 
-            var endbytes = Encoding.UTF8.GetBytes("\r\n--" + boundary + "--\r\n");
-            requestStream.Write(endbytes, 0, endbytes.Length);
+                var endbytes = Encoding.UTF8.GetBytes("\r\n--" + boundary + "--\r\n");
+                requestStream.Write(endbytes, 0, endbytes.Length);
+            }
 
             WebResponse response = null;
             try

@@ -13,7 +13,7 @@ namespace norvaLia.Net
     {
         public static async Task<JsonResponse<T>> Get<T>(string url, HttpMessageHandler messageHandler = null, IList<HeaderValue> headers = null)
         {
-            using (var client = messageHandler == null ? new HttpClient() : new HttpClient(messageHandler))
+            using (var client = messageHandler == null ? new HttpClient() : new HttpClient(messageHandler, false))
             {
                 if (headers != null)
                 {
@@ -62,7 +62,7 @@ namespace norvaLia.Net
 
         public static async Task<JsonResponse<T>> Post<T>(string url, Object data, HttpMessageHandler messageHandler = null, IList<HeaderValue> headers = null)
         {
-            using (var client = messageHandler == null ? new HttpClient() : new HttpClient(messageHandler))
+            using (var client = messageHandler == null ? new HttpClient() : new HttpClient(messageHandler, false))
             {
                 if (headers != null)
                 {
@@ -107,7 +107,7 @@ namespace norvaLia.Net
 
         public static async Task<JsonResponse<T>> Delete<T>(string url, HttpMessageHandler messageHandler = null, IList<HeaderValue> headers = null)
         {
-            using (var client = messageHandler == null ? new HttpClient() : new HttpClient(messageHandler))
+            using (var client = messageHandler == null ? new HttpClient() : new HttpClient(messageHandler, false))
             {
                 if (headers != null)
                 {

@@ -18,7 +18,7 @@ namespace norvaLia.Net.Cache
         {
             lock (Mutex)
             {
-                Storage.Add(cacheItem.Id, cacheItem);
+                Storage[cacheItem.Id] = cacheItem;
             }
         }
 
