@@ -67,6 +67,7 @@ namespace Ace.Ble.BattByte
                 if (bytes == null) return new BattByteResult<Tuple<float, float>>(ErrorCode.ReadTemperatureAndVoltageFailed);
 
                 var tempAndVoltage = GetTemperaturVoltage(bytes);
+                if (tempAndVoltage == null) return new BattByteResult<Tuple<float, float>>(ErrorCode.ReadTemperatureAndVoltageFailed);
                 return new BattByteResult<Tuple<float, float>>(tempAndVoltage);
             }
         }
@@ -311,6 +312,7 @@ namespace Ace.Ble.BattByte
 
                 registrationToken.Dispose();
                 disposable?.Dispose();
+                StopNotfications(authCharacteristic, cancellationToken);
 
                 return result ? new BattByteResult(true) : new BattByteResult(ErrorCode.AuthenticationFailed);
             }

@@ -117,7 +117,7 @@ namespace Ace.Ble.Gateway
 	    public async Task<GatewayResult> Discard(CancellationToken cancellationToken, int timeoutSeconds = 30)
 	    {
 		    var packet = new DiscardPacket();
-		    var result = await SendPacket(packet, cancellationToken);
+		    var result = await SendPacket(packet, cancellationToken, timeoutSeconds);
 		    return result;
 	    }
 
@@ -137,7 +137,7 @@ namespace Ace.Ble.Gateway
 	    public async Task<GatewayResult> SetBatteryStringInfo(int batteriesPerString, int stringsPerSystem, CancellationToken cancellationToken, int timeoutSeconds = 30)
 		{
 			var packet = new StringInfoPacket(batteriesPerString, stringsPerSystem);
-		    var result = await SendPacket(packet, cancellationToken);
+		    var result = await SendPacket(packet, cancellationToken, timeoutSeconds);
 		    return result;
 	    }
 
@@ -147,7 +147,7 @@ namespace Ace.Ble.Gateway
 		public async Task<GatewayResult> LoadExisting(CancellationToken cancellationToken, int timeoutSeconds = 30)
 		{
 			var packet = new LoadExistingPacket();
-		    var result = await SendPacket(packet, cancellationToken);
+		    var result = await SendPacket(packet, cancellationToken, timeoutSeconds);
 		    return result;
 	    }
 
@@ -157,7 +157,7 @@ namespace Ace.Ble.Gateway
 	    public async Task<GatewayResult> GetStatus(CancellationToken cancellationToken, int timeoutSeconds = 30)
 	    {
 		    var statusRequestPacket = new StatusRequestPacket();
-		    var result = await SendPacket(statusRequestPacket, cancellationToken);
+		    var result = await SendPacket(statusRequestPacket, cancellationToken, timeoutSeconds);
 		    return result;
 	    }
 
@@ -167,7 +167,7 @@ namespace Ace.Ble.Gateway
 		public async Task<GatewayResult> SetWhiteList(List<BattByteInfo> battBytes, CancellationToken cancellationToken, int timeoutSeconds = 30)
 	    {
 		    var packet = new WhitelistPacket(WhitelistPacket.OperationMode.Set, battBytes);
-		    var result = await SendPacket(packet, cancellationToken);
+		    var result = await SendPacket(packet, cancellationToken, timeoutSeconds);
 		    return result;
 	    }
 
@@ -177,7 +177,7 @@ namespace Ace.Ble.Gateway
 		public async Task<GatewayResult> AddWhiteList(List<BattByteInfo> battBytes, CancellationToken cancellationToken, int timeoutSeconds = 30)
 	    {
 		    var packet = new WhitelistPacket(WhitelistPacket.OperationMode.Add, battBytes);
-		    var result = await SendPacket(packet, cancellationToken);
+		    var result = await SendPacket(packet, cancellationToken, timeoutSeconds);
 		    return result;
 	    }
 
@@ -187,7 +187,7 @@ namespace Ace.Ble.Gateway
 		public async Task<GatewayResult> RemoveWhiteList(List<BattByteInfo> battBytes, CancellationToken cancellationToken, int timeoutSeconds = 30)
 	    {
 		    var packet = new WhitelistPacket(WhitelistPacket.OperationMode.Remove, battBytes);
-		    var result = await SendPacket(packet, cancellationToken);
+		    var result = await SendPacket(packet, cancellationToken, timeoutSeconds);
 		    return result;
 	    }
 
@@ -199,7 +199,7 @@ namespace Ace.Ble.Gateway
 		{
 			_logWriter?.Log("SetModemConfiguration Start", LogLevel.Debug);
 		    var packet = new ModemSettingsPacket(ModemSettingsPacket.OperationMode.Set, modemConfigurationInfo);
-		    var result = await SendPacket(packet, cancellationToken);
+		    var result = await SendPacket(packet, cancellationToken, timeoutSeconds);
 			_logWriter?.Log("SetModemConfiguration Done", LogLevel.Debug);
 			return result;
 	    }
@@ -212,7 +212,7 @@ namespace Ace.Ble.Gateway
 		    _logWriter?.Log("GetModemConfiguration Start", LogLevel.Debug);
 		    var packet = new ModemSettingsPacket(ModemSettingsPacket.OperationMode.Get, null);
 		    _logWriter?.Log("GetModemConfiguration Done", LogLevel.Debug);
-			var result = await SendPacket(packet, cancellationToken);
+			var result = await SendPacket(packet, cancellationToken, timeoutSeconds);
 		    return result;
 	    }
 
@@ -257,6 +257,8 @@ namespace Ace.Ble.Gateway
 		    linkedCancellationTokenSource.CancelAfter(TimeSpan.FromSeconds(timeoutSeconds));
 			var packet = await AwaitResult();
 			registration.Dispose();
+			if (_dataTaskCompletionSource.Task.Exception?.GetBaseException() is ErrorCodeException errorCodeException)
+				return new GatewayResult(errorCodeException.ErrorCode);
 			var sucess = packet != null && packet as NotAcknowledgedPacket == null;
 			_logWriter?.Log("SendPacket Done", LogLevel.Verbose);
 			return new GatewayResult(sucess, packet);

@@ -64,7 +64,7 @@ namespace Ace.Ble.Manager
                 return new Result<IGateway>(ErrorCode.DiscoverServiceFailed.ToError());
             }
 
-            var timeoutCancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
+            using var timeoutCancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
             timeoutCancellationTokenSource.CancelAfter(TimeSpan.FromSeconds(timeoutSeconds));
             IList<ICharacteristic> characteristics = null;
             try
@@ -133,7 +133,7 @@ namespace Ace.Ble.Manager
                 var _ = _centralManager.Disconnect(connectionResult.Data.Item1);
                 return new Result<IBattByte>(ErrorCode.DiscoverServiceFailed.ToError());
             }
-            var timeoutCancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
+            using var timeoutCancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
             timeoutCancellationTokenSource.CancelAfter(TimeSpan.FromSeconds(timeoutSeconds));
             IList<ICharacteristic> characteristics = null;
             try
@@ -247,7 +247,7 @@ namespace Ace.Ble.Manager
             if (connection != ConnectionState.Connected)
                 return new Result<Tuple<IDevice, IList<IService>>>(ErrorCode.ConnectionFailed.ToError());
 
-            var timeoutCancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
+            using var timeoutCancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
             timeoutCancellationTokenSource.CancelAfter(TimeSpan.FromSeconds(timeoutSeconds));
             IList<IService> services = null;
             try

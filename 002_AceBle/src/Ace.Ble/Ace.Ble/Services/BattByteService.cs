@@ -264,12 +264,13 @@ namespace Ace.Ble.Services
                 operation.Cancelled = true;
             }
 
-            if (_currentOperation != null
-                && _currentOperation.ConfigurationInfo.MacAddress == macAddress
-                && _currentOperation.ConfigurationInfo.SerialNumber == serialNumber)
+            var currentOperation = _currentOperation;
+            if (currentOperation != null
+                && currentOperation.ConfigurationInfo.MacAddress == macAddress
+                && currentOperation.ConfigurationInfo.SerialNumber == serialNumber)
             {
-                _currentOperation.Cancelled = true;
-                _currentOperation.CancellationTokenSource?.Cancel();
+                currentOperation.Cancelled = true;
+                currentOperation.CancellationTokenSource?.Cancel();
             }
         }
 
@@ -285,12 +286,13 @@ namespace Ace.Ble.Services
                 operation.Cancelled = true;
             }
 
-            if (_currentOperation != null
-                && _currentOperation.ConfigurationInfo.Shelf == shelf
-                && _currentOperation.ConfigurationInfo.PositionOnShelf == positionOnShelf)
+            var currentOperation = _currentOperation;
+            if (currentOperation != null
+                && currentOperation.ConfigurationInfo.Shelf == shelf
+                && currentOperation.ConfigurationInfo.PositionOnShelf == positionOnShelf)
             {
-                _currentOperation.Cancelled = true;
-                _currentOperation.CancellationTokenSource?.Cancel();
+                currentOperation.Cancelled = true;
+                currentOperation.CancellationTokenSource?.Cancel();
             }
         }
 

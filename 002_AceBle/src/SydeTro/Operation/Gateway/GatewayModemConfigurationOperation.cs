@@ -77,6 +77,7 @@ namespace Ace.Ble.Operation.Gateway
 					continue;
 				}
 
+				ConnectionStateDisposable?.Dispose();
 				ConnectionStateDisposable =
 					gateway.Device.ConnectionState.Subscribe(state =>
 					{

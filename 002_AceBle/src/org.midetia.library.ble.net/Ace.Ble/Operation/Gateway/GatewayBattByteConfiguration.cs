@@ -68,6 +68,7 @@ namespace Ace.Ble.Operation.Gateway
 
                     if (gateway == null) continue;
 
+                    ConnectionStateDisposable?.Dispose();
                     ConnectionStateDisposable = gateway.Device.ConnectionState.Subscribe(state =>
                     {
                         LogWriter?.Log($"Connection Changed: {state.ToString()}");
