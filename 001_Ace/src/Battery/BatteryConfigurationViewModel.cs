@@ -205,6 +205,7 @@ namespace Ace.ViewModel.Battery
             StringNumberMax = payload.CurrentCabinetStrings;
             PositionInStringMax = payload.StringLength;
             _currentBatteries = payload.CurrentCabinetBatteries;
+            UpdateValidatePosition();
             _dirty = false;
         }
 
@@ -298,7 +299,7 @@ namespace Ace.ViewModel.Battery
             {
                 message = "MacAddress is too long";
             } 
-            else if (MacAddress.Length < 10)
+            else if (MacAddress.Length < 12)
             {
                 message = "MacAddress is too short";
             }
@@ -311,11 +312,11 @@ namespace Ace.ViewModel.Battery
             MacAddress = MacAddress?.ToUpper().Replace(":", "");
         }
 
-        private void StartScan()
+        private async void StartScan()
         {
             CanNavigate = false;
 
-            _navigationService.NavigateAsync("NavigationPage/BatteryScanPage");
+            await _navigationService.NavigateAsync("NavigationPage/BatteryScanPage");
 
             CanNavigate = true;
         }

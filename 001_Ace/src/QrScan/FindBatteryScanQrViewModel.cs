@@ -65,10 +65,11 @@ namespace Ace.ViewModel.Battery
 
                 if (parseResult.Item1 == DeviceTypes.BatteryConfigurationStrip && parseResult.Item2 == MacAddress)
                 {
-                    if (Status == StatusTypes.Correct)
+                    if (Status == StatusTypes.Correct || !CanNavigate)
                     {
                         return;
                     }
+                    CanNavigate = false;
 
                     Device.BeginInvokeOnMainThread(async () =>
                     {
@@ -77,7 +78,6 @@ namespace Ace.ViewModel.Battery
                         await Task.Delay(TimeSpan.FromSeconds(1));
 
                         var payload = new ScanPayload(parseResult.Item2, parseResult.Item3);
-                        CanNavigate = false;
 
                         await NavigationService.GoBackAsync(payload);
                         CanNavigate = true;

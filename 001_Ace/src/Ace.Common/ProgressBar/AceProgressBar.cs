@@ -30,7 +30,11 @@ namespace Ace.Common.ProgressBar
             set { SetValue(BarColorProperty, value); }
         }
 
-        public List<AceProgressBarInterval> BarColorsAndIntervals { get; set; }
+        public List<AceProgressBarInterval> BarColorsAndIntervals
+        {
+            get { return (List<AceProgressBarInterval>)GetValue(BarColorsAndIntervalsProperty); }
+            set { SetValue(BarColorsAndIntervalsProperty, value); }
+        }
 
         protected override void LayoutChildren(double x, double y, double width, double height)
         {

@@ -303,7 +303,7 @@ namespace Ace.ViewModel.Report
             {
                 await _pageDialogService.DisplayAlertAsync(_languageHelper.Get(LanguageKeys.General.NoConnection), _languageHelper.Get(LanguageKeys.Report.NoConnectionBody), _languageHelper.Get(LanguageKeys.General.GoBack));
                 CanNavigate = false;
-                NavigationService.GoBackAsync(useModalNavigation: true);
+                await NavigationService.GoBackAsync(useModalNavigation: true);
                 CanNavigate = true;
                 return;
             }

@@ -176,6 +176,7 @@ namespace Ace.ViewModel.Common
         {
             if (_loginTask?.IsCompleted ?? true)
             {
+                _cancellationTokenSource?.Dispose();
                 _cancellationTokenSource = new CancellationTokenSource(TimeSpan.FromSeconds(15));
                 _loginTask = Task.Run(async () =>
                 {
@@ -190,10 +191,9 @@ namespace Ace.ViewModel.Common
 
                     CompanyName = response.Item1.CustomerName;
                     UserName = response.Item1.Name;
+                    _authResult = response.Item1;
                     DisplayState = DisplayState.UserInfo;
                     _loginTask = null;
-
-                    _authResult = response.Item1;
                 }, _cancellationTokenSource.Token);
             }
 

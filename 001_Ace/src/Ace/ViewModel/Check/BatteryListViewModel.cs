@@ -224,11 +224,13 @@ namespace Ace.ViewModel.Check
 				if (checkDevice.Stale)
 				{
 					RemoveBatteryViewModel(viewModel);
+					return;
 				}
 				UpdateDevice(checkDevice, viewModel);
 			}
-			catch (System.Exception)
+			catch (System.Exception e)
 			{
+				LogWriter?.Log("Device update failed", e);
 			}
 		}
 

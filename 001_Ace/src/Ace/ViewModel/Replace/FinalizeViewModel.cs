@@ -99,7 +99,7 @@ namespace Ace.ViewModel.Replace
 				    bool batteriesNotConfirmed = batteries.Any(x => !x.ConfirmedGatewayConnection && x.InstallStatus == InstallStatus.Installed);
 
 				    Item cabinetItem = new Item(cabinet.Name, false, 2);
-                    Item batteriesItem = new Item(AceViews.InstallBatteries.Title, batteriesNotConfirmed, 3);
+                    Item batteriesItem = new Item(AceViews.InstallBatteries.Title, batteriesNotConfirmed || batteriesNotConfigured, 3);
 
 				    if (batteriesNotConfigured)
 				    {

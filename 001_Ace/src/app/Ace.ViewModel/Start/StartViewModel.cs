@@ -120,8 +120,9 @@ namespace Ace.ViewModel.Start
             {
                 await NavigationService.NavigateAsync("ModemConfigurationPage", payload);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                LogWriter?.Log("Navigation to the modem configuration failed", e);
             }
         }
 

@@ -14,7 +14,7 @@ namespace Ace.Api
                     return false;
                 }
 
-                var file = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions {
+                using var file = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions {
                     PhotoSize = PhotoSize.Medium,
                     CompressionQuality = 80
                 });
@@ -23,13 +23,10 @@ namespace Ace.Api
                     return false;
                 }
 
-                var stream = file.GetStream();
+                using var stream = file.GetStream();
                 var data = ReadFully(stream);
 
                 AceApi.Instance.FileSystemService.SaveBinaryFile(filePath, data, true);
-
-                stream.Dispose();
-                file.Dispose();
 
                 return true;
             }

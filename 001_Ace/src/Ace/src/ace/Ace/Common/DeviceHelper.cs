@@ -82,7 +82,7 @@ namespace Ace.Common
 
         public static bool IsGateway(string deviceName)
         {
-            return !string.IsNullOrWhiteSpace(deviceName) && deviceName.Substring(0, 2).ToUpper() == "NG";
+            return !string.IsNullOrWhiteSpace(deviceName) && deviceName.Length >= 2 && deviceName.Substring(0, 2).ToUpper() == "NG";
         }
     }
 }
