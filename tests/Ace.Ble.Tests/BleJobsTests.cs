@@ -6,6 +6,7 @@ using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using System.Threading;
 using System.Threading.Tasks;
+using Ace.Ble.BattByte;
 using Ace.Ble.Gateway;
 using Ace.Ble.Manager;
 using Ace.Ble.Operation.Gateway;
@@ -52,11 +53,45 @@ namespace Ace.Ble.Tests
         }
 
         [Fact]
+        public async Task ABattByteTheGatewayNeverHearsIsWrittenAgainAfterAMinute()
+        {
+            var gateway = Gateways[1];
+            var unheard = new List<BattByteInfo> { new BattByteInfo("T-BB-9", "AA0000000009") };
+            var configuration = new BattByteConfigurationInfo(gateway.MacAddress, gateway.SerialNumber, unheard, null, false, 1, 1);
+            // polled in vain for a minute, the whitelist is written again (each write starts with Discard)
+            await _gatewayFactory.CreateGatewayBattByteConfiguration(configuration)
+                .Where(x => x.CurrentOperation == GatewayConfigurationProgress.Operation.Discard).Take(2).LastAsync().Timeout(TimeSpan.FromSeconds(75));
+        }
+
+        [Fact]
+        public async Task ModemSettingsTheGatewayRefusesFailAndConfiguringAgainCompletes()
+        {
+            var gateway = Gateways[0];
+            await Assert.ThrowsAsync<SetModemConfigurationException>(() => ConfigureModem(gateway, ""));
+            await Disconnected(gateway);
+            Assert.Equal(GatewayModemConfigurationProgress.Operation.Success, (await ConfigureModem(gateway, "internet.example")).CurrentOperation);
+        }
+
+        [Fact]
+        public async Task ABattByteConfigurationThatKeepsFailingIsTriedMaxOperationRetryCountTimesMore()
+        {
+            var errors = 0;
+            using (_battByteService.BattByteConfigurationUpdated.Where(x => x.Status == ConfigurationResult.ConfigurationStatus.Error).Subscribe(_ => errors++))
+            {
+                _battByteService.AddBattByteConfiguration(new ConfigurationInfo(BattBytes[0].MacAddress, "T-BB-WRONG", 1, 1, 1, 1));
+                _battByteService.ConfigureBattBytesAsync();
+                await Observable.Interval(TimeSpan.FromMilliseconds(100)).FirstAsync(_ => !_battByteService.RunningConfigurations).Timeout(Limit);
+            }
+            Assert.Equal(1 + _battByteService.MaxOperationRetryCount, errors);
+        }
+
+        [Fact]
         public async Task WrongSerialFailsAuthentication()
         {
             var result = await _battByteService.GetBattByteData(BattBytes[0].MacAddress, "T-BB-WRONG", CancellationToken.None);
             Assert.False(result.Success);
             Assert.Null(result.Data);
+            Assert.False(BattBytes[0].IsConnected);
         }
 
         [Fact]
@@ -78,6 +113,10 @@ namespace Ace.Ble.Tests
             await _gatewayFactory.CreateGatewayBattByteConfiguration(configuration).LastOrDefaultAsync().Timeout(Limit);
             await Disconnected(gateway);
         }
+
+        private Task<GatewayModemConfigurationProgress> ConfigureModem(SimulatedGateway gateway, string apn) =>
+            _gatewayFactory.CreateModemConfiguration(new ModemConfigurationInfo(gateway.MacAddress, gateway.SerialNumber, apn, null, null, null, null))
+                .LastOrDefaultAsync().Timeout(Limit).ToTask();
 
         // the operations disconnect in the background; the next one waits as a user would
         private static Task Disconnected(SimulatedGateway gateway) =>

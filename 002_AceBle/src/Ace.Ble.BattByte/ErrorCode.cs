@@ -24,6 +24,7 @@ namespace Ace.Ble.BattByte
         ReadFirmwareVersionFailed,
         UnhandledException,
         ReadHardwareVersionFailed,
-        ReadSoftwareVersionFailed
+        ReadSoftwareVersionFailed,
+        AuthenticationCharacteristicMissing
     }
 }

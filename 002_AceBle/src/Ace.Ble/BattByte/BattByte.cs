@@ -208,6 +208,7 @@ namespace Ace.Ble.BattByte
 
             var authCharacteristic =
                 Characteristics.FirstOrDefault(x => x.Uuid == Specification.AuthenticateGuid);
+            if (authCharacteristic == null) return new BattByteResult(ErrorCode.AuthenticationCharacteristicMissing);
 
             // Handle notification
             var disposable = Device.Notifications(authCharacteristic).Subscribe(async (bytes) =>
@@ -275,7 +276,7 @@ namespace Ace.Ble.BattByte
             if (!startAuthProcessSuccess)
             {
                 disposable?.Dispose();
-                return null;
+                return new BattByteResult(ErrorCode.AuthenticationWriteFailed);
             }
 
             using (var cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, _disconnectedCancellationTokenSource.Token))
@@ -328,7 +329,7 @@ namespace Ace.Ble.BattByte
                     writeSuccess = await Device.WriteValue(authCharacteristic, new byte[] { 0x01 }, WriteType.WithResponse, writeCancellationTokenSource.Token);
                     _logWriter?.Log("WriteValue", LogLevel.Info);
                 }
-                catch (TaskCanceledException)
+                catch (Exception)
                 {
                     _logWriter?.Log("Authentication write value failed", LogLevel.Error);
                     StopNotfications(authCharacteristic, cancellationToken);
@@ -366,8 +367,16 @@ namespace Ace.Ble.BattByte
             {
                 notificationCancellationTokenSource.CancelAfter(TimeSpan.FromSeconds(30));
 
-                var notificationsSuccess =
-                    await Device.StartNotifications(authCharacteristic, notificationCancellationTokenSource.Token);
+                bool notificationsSuccess;
+                try
+                {
+                    notificationsSuccess = await Device.StartNotifications(authCharacteristic, notificationCancellationTokenSource.Token);
+                }
+                catch (Exception e)
+                {
+                    _logWriter?.Log("Authentication start notifications failed", e, LogLevel.Error);
+                    return false;
+                }
                 _logWriter?.Log("StartNotifications", LogLevel.Info);
 
                 if (!notificationsSuccess)

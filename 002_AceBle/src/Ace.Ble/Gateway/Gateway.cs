@@ -348,6 +348,7 @@ namespace Ace.Ble.Gateway
 		    var crcHash = BitConverter.ToInt32(crc32.ComputeHash(packetArray), 0);
 		    if (crcHash != packetCrc)
 		    {
+			    _recievedBuffer.RemoveRange(0, startPosition + packetLength + 10); // discard the corrupt packet, else every later receive parses it again
 			    return new GatewayResult(ErrorCode.PacketCrcError);
 			}
 
@@ -436,7 +437,10 @@ namespace Ace.Ble.Gateway
 			if (!result)
 			    return new GatewayResult(ErrorCode.SendKeyResponseFailed);
 
-			var packet = await _dataTaskCompletionSource.Task;
+		    linkedCancellationTokenSource.CancelAfter(TimeSpan.FromSeconds(timeoutSeconds));
+			var registration = linkedCancellationTokenSource.Token.Register(() => _dataTaskCompletionSource.TrySetCanceled());
+			var packet = await AwaitResult();
+			registration.Dispose();
 
 			{ // parse result and return it
 				var ackPacket = packet as AckPacket;

@@ -94,7 +94,8 @@ namespace Ace.Ble.Manager
                                                          cancellationToken,
                                                          timeoutSeconds,
                                                          connectionAttempts,
-                                                         connectionPause);
+                                                         connectionPause,
+                                                         connectionPauseMultiplier);
 
             return await ConnectBattbyte(cancellationToken, timeoutSeconds, connectionResult);
         }
@@ -164,6 +165,7 @@ namespace Ace.Ble.Manager
             catch (Exception e)
             {
                 _logWriter?.Log("Discover Characteristics failed", e);
+                var _ = _centralManager.Disconnect(connectionResult.Data.Item1);
                 return new Result<IBattByte>(ErrorCode.DiscoverCharacteristicsFailed.ToError());
             }
 
@@ -207,14 +209,15 @@ namespace Ace.Ble.Manager
                 return new Result<Tuple<IDevice, IList<IService>>>(ErrorCode.DeviceNotDiscovered.ToError());
             }
 
-            return await ConnectToDevice(device, cancellationToken, timeoutSeconds, connectionAttempts, connectionPause);
+            return await ConnectToDevice(device, cancellationToken, timeoutSeconds, connectionAttempts, connectionPause, connectionPauseMultiplier);
         }
 
         private async Task<Result<Tuple<IDevice, IList<IService>>>> ConnectToDevice(IDevice device,
                                                                                     CancellationToken cancellationToken,
                                                                                     int timeoutSeconds,
                                                                                     int connectionAttempts,
-                                                                                    int connectionPause)
+                                                                                    int connectionPause,
+                                                                                    int connectionPauseMultiplier)
         {
             var connectionAttempt = 1;
             var connection = ConnectionState.Disconnected;
@@ -235,7 +238,7 @@ namespace Ace.Ble.Manager
 
                 if (connection != ConnectionState.Connected)
                 {
-                    var connectionDelay = connectionPause;
+                    var connectionDelay = CalculateConnectionDelay(connectionPause, connectionPauseMultiplier, connectionAttempt);
                     connectionAttempt++;
                     if (connectionAttempt > connectionAttempts)
                         break;
@@ -257,6 +260,7 @@ namespace Ace.Ble.Manager
             catch (Exception e)
             {
                 _logWriter?.Log("Discover Services failed", e);
+                var _ = _centralManager.Disconnect(device);
                 return new Result<Tuple<IDevice, IList<IService>>>(ErrorCode.DiscoverServiceFailed.ToError());
             }
 

@@ -13,6 +13,8 @@ namespace Ace.Ble.Check
 
         private IDisposable _timerDisposable;
 
+        protected bool Disposed { get; private set; }
+
         protected BaseState(TimeSpan duration, ICheckStateContext scanContext)
         {
             ScanContext = scanContext;
@@ -23,7 +25,7 @@ namespace Ace.Ble.Check
         {
             return Task.Run(() =>
             {
-                if (_timerDisposable != null) return;
+                if (_timerDisposable != null || Disposed) return;
                 _timerDisposable = Observable.Timer(_duration)
                     .Subscribe(_ => { }, () =>
                     {
@@ -36,6 +38,7 @@ namespace Ace.Ble.Check
         {
             if (disposing)
             {
+                Disposed = true;
                 _timerDisposable?.Dispose();
                 _timerDisposable = null;
             }

@@ -29,7 +29,7 @@ namespace Ace.Ble.Check
         public override async Task Execute()
         {
             await base.Execute();
-            if (_executing) return;
+            if (_executing || Disposed) return;
             _executing = true;
             await GetOcvs();
         }

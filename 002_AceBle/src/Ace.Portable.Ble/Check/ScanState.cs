@@ -19,6 +19,7 @@ namespace Ace.Ble.Check
         public override async Task Execute()
         {
             await base.Execute();
+            if (Disposed) return;
 
             if (_advertiseDisposable == null)
             {

@@ -164,6 +164,7 @@ namespace Ace.Ble.Services
             if (!result.Success)
             {
                 _logWriter?.Log($"GetBattByteOcv {macAddress} => ReadTemperatureAndVoltage Failed");
+                registration.Dispose();
                 await DeviceManager.DisconnectDevice(connectionResult.Data);
                 return new Result<double>(BattByte.ErrorCode.ReadTemperatureAndVoltageFailed.ToError());
             }
@@ -207,6 +208,7 @@ namespace Ace.Ble.Services
             if (!result.Success)
             {
                 _logWriter?.Log($"GetBattByteOcv {macAddress} => ReadTemperatureAndVoltage Failed");
+                registration.Dispose();
                 await DeviceManager.DisconnectDevice(device);
                 return new Result<double>(BattByte.ErrorCode.ReadTemperatureAndVoltageFailed.ToError());
             }
@@ -222,6 +224,7 @@ namespace Ace.Ble.Services
             if (!result.Success)
             {
                 _logWriter?.Log($"GetBattByteOcv {macAddress} => ReadTemperatureAndVoltage Failed");
+                registration.Dispose();
                 await DeviceManager.DisconnectDevice(device);
                 return new Result<double>(BattByte.ErrorCode.ReadTemperatureAndVoltageFailed.ToError());
             }
@@ -336,7 +339,8 @@ namespace Ace.Ble.Services
 
                                     var result = await ConfigureBattByte(configurationOperation, _currentOperation.CancellationTokenSource.Token);
                                     if (result.Status != ConfigurationResult.ConfigurationStatus.Completed
-                                        && !configurationOperation.Cancelled)
+                                        && !configurationOperation.Cancelled
+                                        && configurationOperation.Errors.Count <= MaxOperationRetryCount)
                                     {
                                         _configurationOperations.Enqueue(configurationOperation);
                                         await Task.Delay(300);
@@ -389,6 +393,7 @@ namespace Ace.Ble.Services
             if (!authenticationResult.Success)
             {
                 _logWriter?.Log($"ConfigureBattByte {configurationOperation.ConfigurationInfo.MacAddress} => Authenticate Failed");
+                registration.Dispose();
                 await DeviceManager.DisconnectDevice(device);
                 return new ConfigurationResult(configurationOperation.ConfigurationInfo.MacAddress,
                                                configurationOperation.ConfigurationInfo.SerialNumber,
@@ -401,6 +406,7 @@ namespace Ace.Ble.Services
             if (!installationDateResult.Success)
             {
                 _logWriter?.Log($"ConfigureBattByte {configurationOperation.ConfigurationInfo.MacAddress} => WriteInstallationDate Failed");
+                registration.Dispose();
                 await DeviceManager.DisconnectDevice(device);
                 return new ConfigurationResult(configurationOperation.ConfigurationInfo.MacAddress,
                                                configurationOperation.ConfigurationInfo.SerialNumber,
@@ -413,6 +419,7 @@ namespace Ace.Ble.Services
             if (!writeInstallationPositionResult.Success)
             {
                 _logWriter?.Log($"ConfigureBattByte {configurationOperation.ConfigurationInfo.MacAddress} => WriteInstallationPosition Failed");
+                registration.Dispose();
                 await DeviceManager.DisconnectDevice(device);
                 return new ConfigurationResult(configurationOperation.ConfigurationInfo.MacAddress,
                                                configurationOperation.ConfigurationInfo.SerialNumber,
@@ -426,6 +433,7 @@ namespace Ace.Ble.Services
             {
                 _logWriter?.Log(
                     $"ConfigureBattByte {configurationOperation.ConfigurationInfo.MacAddress} => ReadTemperatureAndVoltage Failed");
+                registration.Dispose();
                 await DeviceManager.DisconnectDevice(device);
                 return new ConfigurationResult(configurationOperation.ConfigurationInfo.MacAddress,
                                                configurationOperation.ConfigurationInfo.SerialNumber,
@@ -438,6 +446,7 @@ namespace Ace.Ble.Services
             if (!readFirmwareResult.Success)
             {
                 _logWriter?.Log($"ConfigureBattByte {configurationOperation.ConfigurationInfo.MacAddress} => ReadFirmwareRevision Failed");
+                registration.Dispose();
                 await DeviceManager.DisconnectDevice(device);
                 return new ConfigurationResult(configurationOperation.ConfigurationInfo.MacAddress,
                                                configurationOperation.ConfigurationInfo.SerialNumber,
@@ -739,6 +748,8 @@ namespace Ace.Ble.Services
                 if (!authenticationResult.Success)
                 {
                     _logWriter?.Log($"GetBattByteData {macAddress} => Authenticate Failed");
+                    registration.Dispose();
+                    await DeviceManager.DisconnectDevice(device);
                     return new BattByteResult<BattByteData>(authenticationResult.Error);
                 }
 
@@ -746,6 +757,8 @@ namespace Ace.Ble.Services
                 if (!battByteResult.Success)
                 {
                     _logWriter?.Log($"GetBattByteData {macAddress} => ReadInstallationData Failed");
+                    registration.Dispose();
+                    await DeviceManager.DisconnectDevice(device);
                     return new BattByteResult<BattByteData>(battByteResult.ErrorCode);
                 }
 
@@ -760,6 +773,8 @@ namespace Ace.Ble.Services
             if (!tempVoltageResult.Success)
             {
                 _logWriter?.Log($"GetBattByteData {macAddress} => ReadTemperatureAndVoltage Failed");
+                registration.Dispose();
+                await DeviceManager.DisconnectDevice(device);
                 return new BattByteResult<BattByteData>(tempVoltageResult.ErrorCode);
             }
 
@@ -767,6 +782,8 @@ namespace Ace.Ble.Services
             if (!uptimeResult.Success)
             {
                 _logWriter?.Log($"GetBattByteData {macAddress} => ReadUpTime Failed");
+                registration.Dispose();
+                await DeviceManager.DisconnectDevice(device);
                 return new BattByteResult<BattByteData>(uptimeResult.ErrorCode);
             }
 
@@ -774,6 +791,8 @@ namespace Ace.Ble.Services
             if (!softwareRevisionResult.Success)
             {
                 _logWriter?.Log($"GetBattByteData {macAddress} => ReadSoftwareRevision Failed");
+                registration.Dispose();
+                await DeviceManager.DisconnectDevice(device);
                 return new BattByteResult<BattByteData>(softwareRevisionResult.ErrorCode);
             }
 
@@ -781,6 +800,8 @@ namespace Ace.Ble.Services
             if (!hardwareRevisionResult.Success)
             {
                 _logWriter?.Log($"GetBattByteData {macAddress} => ReadHardwareRevision Failed");
+                registration.Dispose();
+                await DeviceManager.DisconnectDevice(device);
                 return new BattByteResult<BattByteData>(hardwareRevisionResult.ErrorCode);
             }
 
@@ -788,6 +809,8 @@ namespace Ace.Ble.Services
             if (!firmwareRevisionResult.Success)
             {
                 _logWriter?.Log($"GetBattByteData {macAddress} => ReadFirmwareRevision Failed");
+                registration.Dispose();
+                await DeviceManager.DisconnectDevice(device);
                 return new BattByteResult<BattByteData>(firmwareRevisionResult.ErrorCode);
             }
 

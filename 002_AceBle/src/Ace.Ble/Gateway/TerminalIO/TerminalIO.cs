@@ -160,7 +160,15 @@ namespace Ace.Ble.Gateway.TerminalIO
             {
                 if (RemoteUartCreditsCount == 0)
                 {
-                    await AwaitRemoteCreditUpdate(timeoutSeconds, cancellationToken);
+                    try
+                    {
+                        await AwaitRemoteCreditUpdate(timeoutSeconds, cancellationToken);
+                    }
+                    catch (Exception e)
+                    {
+                        _logWriter?.Log("Waiting for remote credits failed", e, LogLevel.Error);
+                        return false;
+                    }
                 }
                 var length = GetNextDataBlockLength(uartDataToBeWritten);
 
@@ -180,7 +188,10 @@ namespace Ace.Ble.Gateway.TerminalIO
 
                 _logWriter?.Log($"Writing {buffer.Length} bytes completed", LogLevel.Verbose);
 
-                RemoteUartCreditsCount -= 1;
+                lock (_writeLock)
+                {
+                    RemoteUartCreditsCount -= 1;
+                }
             } while (uartDataToBeWritten.Count > 0);
 
             return true;
@@ -235,6 +246,7 @@ namespace Ace.Ble.Gateway.TerminalIO
             lock (_writeLock)
             {
                 _remoteCreditUpdateCompletionSource = new TaskCompletionSource<bool>();
+                if (RemoteUartCreditsCount != 0) _remoteCreditUpdateCompletionSource.TrySetResult(true); // credits came after the caller's check
             }
 
             var timeoutCancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
@@ -245,9 +257,15 @@ namespace Ace.Ble.Gateway.TerminalIO
                 _remoteCreditUpdateCompletionSource?.TrySetException(new TimeoutException());
             });
 
-            await _remoteCreditUpdateCompletionSource.Task;
-            registrationToken.Dispose();
-            timeoutCancellationTokenSource.Dispose();
+            try
+            {
+                await _remoteCreditUpdateCompletionSource.Task;
+            }
+            finally
+            {
+                registrationToken.Dispose();
+                timeoutCancellationTokenSource.Dispose();
+            }
 
             lock (_writeLock)
             {
@@ -288,8 +306,8 @@ namespace Ace.Ble.Gateway.TerminalIO
             if (result)
             {
                 LocalUartCreditsCount += PendingLocalUartCreditsCount;
-                PendingLocalUartCreditsCount = 0;
             }
+            PendingLocalUartCreditsCount = 0;
 
             _logWriter?.Log("TerminalIO: GrantLocalUartCredits: complete", LogLevel.Verbose);
             return result;

@@ -44,7 +44,14 @@ namespace Ace.Ble.Operation.Gateway
 
 				Task.Run(async () =>
 				{
-					await PerformConfigurationLoop(observer, cancellationTokenSource);
+					try
+					{
+						await PerformConfigurationLoop(observer, cancellationTokenSource);
+					}
+					catch (Exception e)
+					{
+						observer.OnError(e);
+					}
 					LogWriter.Log("GatewayModemConfigurationOperation Create Exit");
 				}, cancellationTokenSource.Token);
 
@@ -108,6 +115,8 @@ namespace Ace.Ble.Operation.Gateway
 
 					if (!success)
 					{
+						await Disconnect(gateway);
+						gateway = null;
 						continue;
 					}
 
@@ -213,6 +222,7 @@ namespace Ace.Ble.Operation.Gateway
 				{
 					ConnectionStateDisposable?.Dispose();
 					Disconnect(gateway);
+					observer.OnCompleted();
 					break;
 				}
 			} while (!cancellationTokenSource.IsCancellationRequested);
@@ -285,6 +295,8 @@ namespace Ace.Ble.Operation.Gateway
 					observer.OnError(new SetModemConfigurationException(nakPacket.Description));
 					return false;
 				}
+
+				return false;
 			}
 
 			return true;

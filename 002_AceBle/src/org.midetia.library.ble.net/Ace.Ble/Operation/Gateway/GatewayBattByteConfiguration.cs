@@ -120,6 +120,8 @@ namespace Ace.Ble.Operation.Gateway
                     {
                         var noStatusBattBytes = _battByteConfiguration.AddBattByteInfos.Select(s => s.MacAddress.Replace(":", "").ToUpper()).ToList();
                         var battbyteList = noStatusBattBytes.ToList();
+                        timerDisp?.Dispose();
+                        timerDisp = null;
 
                         do
                         {
@@ -131,7 +133,6 @@ namespace Ace.Ble.Operation.Gateway
                             try
                             {
                                 statusResult = await GetStatus(gateway, cancellationTokenSource.Token);
-                                timerDisp?.Dispose();
                             }
                             catch (TaskCanceledException)
                             {
@@ -184,7 +185,7 @@ namespace Ace.Ble.Operation.Gateway
                                 LogWriter?.Log($"Remaining: {string.Join(", ", noStatusBattBytes)}");
                                 LogWriter?.Log("Wait for status update");
 
-                                timerDisp = Observable.Timer(TimeSpan.FromSeconds(60)).Subscribe(l =>
+                                timerDisp = timerDisp ?? Observable.Timer(TimeSpan.FromSeconds(60)).Subscribe(l =>
                                 {
                                     LogWriter?.Log($"Timer tick {l}");
                                 }, () =>
@@ -250,6 +251,7 @@ namespace Ace.Ble.Operation.Gateway
             catch (Exception e)
             {
                 var message = e.Message;
+                observer.OnError(e);
             }
         }
 
@@ -333,10 +335,10 @@ namespace Ace.Ble.Operation.Gateway
 
         private Task Disconnect(IGateway gateway)
         {
-            return Task.Run(() =>
+            return Task.Run(async () =>
             {
                 ConnectionStateDisposable?.Dispose();
-                var task = DeviceManager.DisconnectDevice(gateway);
+                await DeviceManager.DisconnectDevice(gateway);
             }
             );
         }
