@@ -44,7 +44,14 @@ namespace Ace.Ble.Operation.Gateway
 
 				Task.Run(async () =>
 				{
-					await PerformConfigurationLoop(observer, cancellationTokenSource);
+					try
+					{
+						await PerformConfigurationLoop(observer, cancellationTokenSource);
+					}
+					catch (Exception e)
+					{
+						observer.OnError(e);
+					}
 					LogWriter.Log("GatewayModemConfigurationOperation Create Exit");
 				}, cancellationTokenSource.Token);
 
@@ -109,6 +116,8 @@ namespace Ace.Ble.Operation.Gateway
 
 					if (!success)
 					{
+						await Disconnect(gateway);
+						gateway = null;
 						continue;
 					}
 
@@ -214,6 +223,7 @@ namespace Ace.Ble.Operation.Gateway
 				{
 					ConnectionStateDisposable?.Dispose();
 					Disconnect(gateway);
+					observer.OnCompleted();
 					break;
 				}
 			} while (!cancellationTokenSource.IsCancellationRequested);
@@ -286,6 +296,8 @@ namespace Ace.Ble.Operation.Gateway
 					observer.OnError(new SetModemConfigurationException(nakPacket.Description));
 					return false;
 				}
+
+				return false;
 			}
 
 			return true;

@@ -121,6 +121,8 @@ namespace Ace.Ble.Operation.Gateway
                     {
                         var noStatusBattBytes = _battByteConfiguration.AddBattByteInfos.Select(s => s.MacAddress.Replace(":", "").ToUpper()).ToList();
                         var battbyteList = noStatusBattBytes.ToList();
+                        timerDisp?.Dispose();
+                        timerDisp = null;
 
                         do
                         {
@@ -132,7 +134,6 @@ namespace Ace.Ble.Operation.Gateway
                             try
                             {
                                 statusResult = await GetStatus(gateway, cancellationTokenSource.Token);
-                                timerDisp?.Dispose();
                             }
                             catch (TaskCanceledException)
                             {
@@ -185,7 +186,7 @@ namespace Ace.Ble.Operation.Gateway
                                 LogWriter?.Log($"Remaining: {string.Join(", ", noStatusBattBytes)}");
                                 LogWriter?.Log("Wait for status update");
 
-                                timerDisp = Observable.Timer(TimeSpan.FromSeconds(60)).Subscribe(l =>
+                                timerDisp = timerDisp ?? Observable.Timer(TimeSpan.FromSeconds(60)).Subscribe(l =>
                                 {
                                     LogWriter?.Log($"Timer tick {l}");
                                 }, () =>
@@ -251,6 +252,7 @@ namespace Ace.Ble.Operation.Gateway
             catch (Exception e)
             {
                 var message = e.Message;
+                observer.OnError(e);
             }
         }
 
@@ -334,10 +336,10 @@ namespace Ace.Ble.Operation.Gateway
 
         private Task Disconnect(IGateway gateway)
         {
-            return Task.Run(() =>
+            return Task.Run(async () =>
             {
                 ConnectionStateDisposable?.Dispose();
-                var task = DeviceManager.DisconnectDevice(gateway);
+                await DeviceManager.DisconnectDevice(gateway);
             }
             );
         }
