@@ -70,6 +70,11 @@ namespace Ace.Ble.Tests
             await Assert.ThrowsAsync<SetModemConfigurationException>(() => ConfigureModem(gateway, ""));
             await Disconnected(gateway);
             Assert.Equal(GatewayModemConfigurationProgress.Operation.Success, (await ConfigureModem(gateway, "internet.example")).CurrentOperation);
+            await Disconnected(gateway);
+            // cancelled while the gateway tests the modem, the operation lets the gateway go
+            await _gatewayFactory.CreateModemConfiguration(new ModemConfigurationInfo(gateway.MacAddress, gateway.SerialNumber, "internet.example", null, null, null, null))
+                .FirstAsync(x => x.CurrentOperation == GatewayModemConfigurationProgress.Operation.Waiting).Timeout(Limit);
+            await Disconnected(gateway);
         }
 
         [Fact]

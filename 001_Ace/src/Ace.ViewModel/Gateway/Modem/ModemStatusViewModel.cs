@@ -24,7 +24,7 @@ namespace Ace.ViewModel.Gateway.Modem
         
     }
 
-    public class ModemStatusViewModel: BindableBase, INavigationAware
+    public class ModemStatusViewModel: BindableBase, INavigationAware, IDestructible
     {
         public ModemStatusViewModel(INavigationService navigationService,
             IGatewayConfigurationFactory gatewayService,

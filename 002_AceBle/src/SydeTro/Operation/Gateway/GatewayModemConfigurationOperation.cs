@@ -227,6 +227,9 @@ namespace Ace.Ble.Operation.Gateway
 					break;
 				}
 			} while (!cancellationTokenSource.IsCancellationRequested);
+
+			if (cancellationTokenSource.IsCancellationRequested && gateway != null)
+				await Disconnect(gateway); // cancelled: release the link, else the next operation finds it busy
 		}
 
 		private Task Disconnect(IGateway gateway)
