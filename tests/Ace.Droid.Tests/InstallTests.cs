@@ -126,10 +126,14 @@ namespace Ace.Droid.Tests
         }
 
         [Fact]
-        public void BattByteWhoseSerialDoesNotMatchOpensTheErrorPageAndCanBeRemoved()
+        public void BattByteWhoseSerialDoesNotMatchOpensTheErrorPageAndCanBeRemovedOrAddedAnyway()
         {
             var phone = Phone.Start<MainActivity>("aceonsite://install/1234");
             var screen = ToInstallBatteries(phone, "Site T4 error");
+            // a MAC address that is too short is refused with the reason
+            Do(screen, "(InstallBatteriesPage)", "position 2");
+            Do(screen, "(BatteryConfigurationPage)", "1=C4BE84A1", "Done");
+            Do(screen, "MacAddress is too short", "OK", "back");
             Configure(screen, "position 2", "C4BE84A10002", "BB1704000009");
 
             // the slot stays in progress (it is tried again) but has errors: tapping it opens the error page
@@ -138,6 +142,19 @@ namespace Ace.Droid.Tests
             Assert.Contains("AuthenticationFailed", Shown(screen, "(BatteryErrorPage)"));
             screen.Do("Remove battery");
             Shown(screen, "position 2 | Empty");
+
+            // added anyway, it is not installed: with no battery installed, the gateway is not written
+            Configure(screen, "position 2", "C4BE84A10002", "BB1704000009");
+            StartTests.WaitFor(() => screen.Show(TextWriter.Null).Contains("(BatteryErrorPage)") || screen.Do("position 2") && false);
+            Do(screen, "(BatteryErrorPage)", "Add anyway");
+            Shown(screen, "position 2 | Error");
+            // Next, once the cancelled configuration has stopped
+            StartTests.WaitFor(() => screen.Show(TextWriter.Null) is var shown && shown.Contains("(ElectricalSetupPage)")
+                || screen.Do(shown.Contains("! Cannot continue") ? "OK" : "Next") && false);
+            Do(screen, "(ElectricalSetupPage)", "Verified", "Next");
+            Do(screen, "(VentilationTubesPage)", "Yes", "Next");
+            Do(screen, "! No batteries", "OK");
+            Assert.False(Report(phone, "Site T4 error").Site.PowerDomains.Single().Cabinets.First().GatewayConfigured);
             phone.Close();
         }
     }

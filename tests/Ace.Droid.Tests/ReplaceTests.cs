@@ -107,18 +107,32 @@ namespace Ace.Droid.Tests
             }
         }
 
+        // and a cloud that does not answer (the network is down) is an error, which can be tried again
         [Fact]
-        public void SerialInNoReportIsNotFound()
+        public void SerialInNoReportIsNotFoundAndAnUnreachableCloudIsAnError()
         {
+            var url = Environment.GetEnvironmentVariable("ACE_CLOUD_URL");
             var phone = Phone.Start<MainActivity>("aceonsite://replace/1234");
-            var screen = SignedIn(phone);
-            screen.Do("1=BB1704009999");
-            screen.Do("Next");
-            Shown(screen, "NotFound");
-            Assert.Equal(Status.NotFound, ViewModel<GetReportViewModel>(phone).Status);
-            screen.Do("Cancel");
-            Shown(screen, "(ConfigureReplacePage)");
-            phone.Close();
+            try
+            {
+                var screen = SignedIn(phone);
+                screen.Do("1=BB1704009999");
+                screen.Do("Next");
+                Shown(screen, "NotFound");
+                Assert.Equal(Status.NotFound, ViewModel<GetReportViewModel>(phone).Status);
+                screen.Do("Cancel");
+                Shown(screen, "(ConfigureReplacePage)");
+
+                Environment.SetEnvironmentVariable("ACE_CLOUD_URL", "http://127.0.0.1:9/");
+                screen.Do("Next");
+                Shown(screen, "Try again");
+                Assert.Equal(Status.Error, ViewModel<GetReportViewModel>(phone).Status);
+            }
+            finally
+            {
+                phone.Close();
+                Environment.SetEnvironmentVariable("ACE_CLOUD_URL", url);
+            }
         }
 
         // a cloud that did not hand out the app's token (a session that ended) answers 401: the pin page opens again

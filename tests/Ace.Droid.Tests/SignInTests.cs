@@ -83,6 +83,28 @@ namespace Ace.Droid.Tests
             phone.Close();
         }
 
+        // no answer from the cloud (the network is down) is a failed sign-in, not a page that signs in for ever
+        [Fact]
+        public void UnreachableCloudFailsTheSignIn()
+        {
+            var url = Environment.GetEnvironmentVariable("ACE_CLOUD_URL");
+            Environment.SetEnvironmentVariable("ACE_CLOUD_URL", "http://127.0.0.1:9/");
+            try
+            {
+                var phone = StartSignedOut(out _);
+                var screen = new Screen(phone);
+
+                On<StartViewModel>(phone, screen, "Install");
+                var pin = On<PinCodeViewModel>(phone, screen, "1=1234", "Sign in");
+                StartTests.WaitFor(() => pin.DisplayState == DisplayState.Failed);
+                phone.Close();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ACE_CLOUD_URL", url);
+            }
+        }
+
         // the stored pin stays stored when it signed in by itself (it was written back empty), until the customer is changed
         [Fact]
         public void StoredPinSignsInByItselfEachTimeUntilTheCustomerIsChanged()

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Ace.Common.NumberSelector;
 using Ace.Common.Validation;
+using Ace.Common.ValueConverter;
 using Ace.Common.Views;
 using Xamarin.Forms;
 using Xunit;
@@ -46,6 +47,29 @@ namespace Ace.Tests
 
             Assert.Equal("Yes", view.SelectedValue);
             Assert.Equal(new[] { Selected, Color.White }, Buttons(view).Select(x => x.BackgroundColor));
+        }
+
+        [Fact]
+        public void SegmentedButtons_SelectedBeforeValues_StaysSelected_NoValuesNoButtons()
+        {
+            var view = new ListSegmentedButtonsView { SelectedValue = "No", Values = "Yes,No" };
+            Assert.Equal("No", view.SelectedValue);
+            Assert.Equal(new[] { Color.White, Selected }, Buttons(view).Select(x => x.BackgroundColor));
+
+            view.Values = null;
+
+            Assert.Empty(Buttons(view));
+        }
+
+        [Fact]
+        public void Indentation_SetBeforeTheLabelIsAttached_IsAppliedOnAttach()
+        {
+            var indentation = new IndentationBehavior { TapSpace = 20, Offset = 10, Indentation = 2 };
+            var label = new Label();
+
+            label.Behaviors.Add(indentation);
+
+            Assert.Equal(50, label.Margin.Left);
         }
 
         [Fact]

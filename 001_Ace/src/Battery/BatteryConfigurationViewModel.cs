@@ -226,14 +226,18 @@ namespace Ace.ViewModel.Battery
             CanNavigate = false;
             if (!IsMacAddressEmpty())
             {
-                if (!ValidateMacAddress().Item1)
+                var macAddressValidation = ValidateMacAddress();
+                if (!macAddressValidation.Item1)
                 {
+                    await DisplayValidationErrorMessage("Invalid MAC address", macAddressValidation.Item2);
                     CanNavigate = true;
                     return; //Do not exit if nothing valid
                 }
 
-                if (!ValidateBatteryStringData().Item1)
+                var positionValidation = ValidateBatteryStringData();
+                if (!positionValidation.Item1)
                 {
+                    await DisplayValidationErrorMessage("Position taken", positionValidation.Item2);
                     CanNavigate = true;
                     return;
                 }

@@ -12,7 +12,7 @@ namespace Ace.Common.Badge
         public static readonly BindableProperty BoxColorProperty = BindableProperty.Create(nameof(BoxColor), typeof(Color), typeof(AceBadge), Color.Default, BindingMode.OneWay);
         public static readonly BindableProperty TextColorProperty = BindableProperty.Create(nameof(TextColor), typeof(Color), typeof(AceBadge), Color.Default, BindingMode.OneWay);
         public static readonly BindableProperty FontFamilyProperty = BindableProperty.Create(nameof(FontFamily), typeof(string), typeof(AceBadge), string.Empty, BindingMode.OneWay);
-        public static readonly BindableProperty FontSizeProperty = BindableProperty.Create(nameof(FontSize), typeof(double), typeof(AceBadge), 3.0, BindingMode.OneWay);
+        public static readonly BindableProperty FontSizeProperty = BindableProperty.Create(nameof(FontSize), typeof(double), typeof(AceBadge), 12.0, BindingMode.OneWay);
 		protected RoundedBox.RoundedBox Box;
         protected Label Label;
 
@@ -43,7 +43,7 @@ namespace Ace.Common.Badge
             Children.Add(Label, new Rectangle(0, 0, 1, 1), AbsoluteLayoutFlags.All);
 
             //self
-            SetBinding(WidthRequestProperty, new Binding(nameof(Text), mode: BindingMode.OneWay, converter:new BadgeAutoWidthConverter(WidthRequest), source:this));
+            SetBinding(WidthRequestProperty, new Binding(nameof(Text), mode: BindingMode.OneWay, converter:new BadgeAutoWidthConverter(() => HeightRequest), source:this));
             SetBinding(IsVisibleProperty, new Binding(nameof(Text), mode: BindingMode.OneWay, converter: new BadgeVisibleValueConverter(), source: this));
 
             BoxColor = Color.Red;
@@ -119,10 +119,10 @@ namespace Ace.Common.Badge
 
         class BadgeAutoWidthConverter : IValueConverter
         {
-            private double _baseWidth;
+            private Func<double> _baseWidth;
             private const double _widthRatio = 0.33;
 
-            public BadgeAutoWidthConverter(double baseWidth)
+            public BadgeAutoWidthConverter(Func<double> baseWidth)
             {
                 _baseWidth = baseWidth;
             }
@@ -130,10 +130,11 @@ namespace Ace.Common.Badge
             public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
             {
                 string text = (string) value;
-                if(!string.IsNullOrEmpty(text) && text.Length > 1)
-                    return _baseWidth + _widthRatio*(text.Length-1)*_baseWidth;
+                double baseWidth = _baseWidth();
+                if(!string.IsNullOrEmpty(text) && text.Length > 1 && baseWidth > 0)
+                    return baseWidth + _widthRatio*(text.Length-1)*baseWidth;
 
-                return _baseWidth;
+                return baseWidth;
             }
 
             public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

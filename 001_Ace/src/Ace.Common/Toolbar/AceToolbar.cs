@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using Xamarin.Forms;
 
 namespace Ace.Common.Toolbar
@@ -9,6 +10,27 @@ namespace Ace.Common.Toolbar
         private double _height;
         private double _width;
         private List<Tuple<View, Rectangle>> _viewList;
+
+        // a button added, removed or shown/hidden needs a new layout
+        protected override void OnChildAdded(Element child)
+        {
+            base.OnChildAdded(child);
+            child.PropertyChanged += ChildPropertyChanged;
+            _viewList = null;
+        }
+
+        protected override void OnChildRemoved(Element child)
+        {
+            base.OnChildRemoved(child);
+            child.PropertyChanged -= ChildPropertyChanged;
+            _viewList = null;
+        }
+
+        private void ChildPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == IsVisibleProperty.PropertyName)
+                _viewList = null;
+        }
 
         protected override void LayoutChildren(double x, double y, double width, double height)
         {

@@ -113,7 +113,7 @@ namespace Ace.Common.Toolbar
                 Tapped(this, new EventArgs());
             }
 
-            if (TappedCommand != null && TappedCommand.CanExecute(null))
+            if (TappedCommand != null && TappedCommand.CanExecute(TappedCommandParameter))
             {
                 TappedCommand.Execute(TappedCommandParameter);
             }

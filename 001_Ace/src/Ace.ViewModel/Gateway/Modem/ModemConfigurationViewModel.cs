@@ -113,8 +113,8 @@ namespace Ace.ViewModel.Gateway.Modem
             if (_configurationPayload == null)
                 return null;
 
-            var serialNumber = _configurationPayload.SerialNumber ?? _gatewaySerialNumber;
-            var mac = _configurationPayload.MacAddress ?? _gatewayMacAddress;
+            var serialNumber = _gatewaySerialNumber ?? _configurationPayload.SerialNumber;
+            var mac = _gatewayMacAddress ?? _configurationPayload.MacAddress;
 
             var payload = new ConfigurationPayload(mac, serialNumber)
             {

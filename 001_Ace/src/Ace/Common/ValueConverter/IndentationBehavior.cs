@@ -48,6 +48,12 @@ namespace Ace.Common.ValueConverter
 
         private void UpdateMargin()
         {
+            // set before the label is attached (applied when it is), or after it is detached
+            if (_attachedObject == null)
+            {
+                return;
+            }
+
             var margin = Offset + Indentation*TapSpace;
 
             _attachedObject.Margin = new Thickness(margin, 0, 0, 0);

@@ -74,7 +74,7 @@ namespace Ace.Common.Views
             {
                 _values = new List<string>();
 
-                foreach (var value in Values.Split(','))
+                foreach (var value in Values?.Split(',') ?? new string[0])
                 {
                     _values.Add(value.Trim());
                 }
@@ -120,7 +120,10 @@ namespace Ace.Common.Views
                 return;
             }
 
-            SelectedValue = _values[0];
+            if (!_values.Contains(SelectedValue))
+            {
+                SelectedValue = _values[0];
+            }
 
             _segmentedButtonsGrid = new Grid()
             {

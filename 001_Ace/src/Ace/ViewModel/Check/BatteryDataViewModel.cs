@@ -218,10 +218,11 @@ namespace Ace.ViewModel.Check
 			BattByteResult<BattByteData> battByteResult;
 			do
 			{
+				tryAgain = false;
 				_cancellationTokenSource?.Cancel();
-				_cancellationTokenSource = new CancellationTokenSource();
+				var cancellationTokenSource = _cancellationTokenSource = new CancellationTokenSource();
 				battByteResult = await _battByteService.GetBattByteData(MacAddress, SerialNumber, _cancellationTokenSource.Token);
-				if (!battByteResult.Success && !_cancellationTokenSource.IsCancellationRequested)
+				if (!battByteResult.Success && !cancellationTokenSource.IsCancellationRequested)
 				{
 					var result = await _pageDialogService.DisplayAlertAsync("Error fetching data", $"Could no fetch data {battByteResult.Error}", "Try again", "Cancel");
 					tryAgain = result;

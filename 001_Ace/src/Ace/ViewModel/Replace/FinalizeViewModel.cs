@@ -157,7 +157,11 @@ namespace Ace.ViewModel.Replace
 
 				var stream = assembly.GetManifestResourceStream(resourceName);
 
-				if (stream == null) return;
+				if (stream == null)
+				{
+					CanNavigate = true;
+					return;
+				}
 
 				string text = null;
 

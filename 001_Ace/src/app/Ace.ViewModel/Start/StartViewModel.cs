@@ -273,6 +273,7 @@ namespace Ace.ViewModel.Start
 
             if (_compatWarningDisplayed)
             {
+                _compatWarningDisplayed = false;
                 CanNavigate = false;
                 await NavigationService.GoBackAsync(null, true, false);
                 CanNavigate = true;

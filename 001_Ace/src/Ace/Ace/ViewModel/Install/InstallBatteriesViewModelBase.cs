@@ -174,6 +174,16 @@ namespace Ace.ViewModel.Install
 
         private void StartBackgroundConfiguration()
         {
+            // stopped (paused, Bluetooth off): the queue was cleared, so the batteries still in progress go back in it
+            if (_backgroundConfigurationCancellationTokenSource == null && CurrentCabinet != null)
+            {
+                foreach (var battery in CurrentCabinet.Batteries.Where(x => x.InstallStatus == InstallStatus.InProgress))
+                {
+                    BattByteService?.AddBattByteConfiguration(new ConfigurationInfo(battery.MacAddress, battery.SerialNumber,
+                        battery.ShelfNumber, battery.PositionOnShelf, battery.StringNumber, battery.PositionInString));
+                }
+            }
+
             _backgroundConfigurationCancellationTokenSource = BattByteService?.ConfigureBattBytesAsync();
 
             _configurationCompleteDisposable = _configurationCompleteDisposable ??

@@ -25,7 +25,7 @@ namespace Ace.Api
                 location = await locator.GetPositionAsync(TIMEOUT_IN_MS, cancellationToken, false);
             }
             catch {
-                location = new Position();
+                location = null;
             }
 
             if (location == null) {

@@ -45,7 +45,7 @@ namespace Ace.Api.Services
                 response = await HttpClient.GetAsync(url, token).ConfigureAwait(false);
             }
             catch (Exception) {
-                return null;
+                return new Tuple<HttpStatusCode, T>(HttpStatusCode.Unused, null);
             }
 
             if (token.IsCancellationRequested) {
@@ -63,7 +63,7 @@ namespace Ace.Api.Services
 
             var response = await PostData(url, content, token);
 
-            return response.StatusCode;
+            return response?.StatusCode ?? HttpStatusCode.Unused;
         }
 
         public async Task<Tuple<HttpStatusCode, TResult>> PostFormEncoded<TResult>(string url, Dictionary<string, string> data, CancellationToken token) where TResult : class
@@ -78,7 +78,7 @@ namespace Ace.Api.Services
 
             var result = await HandleResponse<TResult>(response).ConfigureAwait(false);
 
-            return new Tuple<HttpStatusCode, TResult>(response.StatusCode, result);
+            return new Tuple<HttpStatusCode, TResult>(response?.StatusCode ?? HttpStatusCode.Unused, result);
         }
 
         public async Task<HttpStatusCode?> PostData(string url, byte[] data, CancellationToken token)
@@ -145,7 +145,7 @@ namespace Ace.Api.Services
 
             var response = await PostJsonData(url, serializedData, token);
 
-            return response.StatusCode;
+            return response?.StatusCode ?? HttpStatusCode.Unused;
         }
 
         public async Task<Tuple<HttpStatusCode, TResult>> PostJson<TResult>(string url, object data, CancellationToken token) where TResult : class
@@ -160,7 +160,7 @@ namespace Ace.Api.Services
 
             var result = await HandleResponse<TResult>(response).ConfigureAwait(false);
 
-            return new Tuple<HttpStatusCode, TResult>(response.StatusCode, result);
+            return new Tuple<HttpStatusCode, TResult>(response?.StatusCode ?? HttpStatusCode.Unused, result);
         }
 
         public async Task<Tuple<HttpStatusCode, TResult>> PutJson<TResult>(string url, object data, CancellationToken token) where TResult : class
@@ -175,7 +175,7 @@ namespace Ace.Api.Services
 
             var result = await HandleResponse<TResult>(response).ConfigureAwait(false);
 
-            return new Tuple<HttpStatusCode, TResult>(response.StatusCode, result);
+            return new Tuple<HttpStatusCode, TResult>(response?.StatusCode ?? HttpStatusCode.Unused, result);
         }
 
         public async Task<HttpStatusCode> PutJson(string url, object data, CancellationToken token)
@@ -188,7 +188,7 @@ namespace Ace.Api.Services
                 return HttpStatusCode.Unused;
             }
 
-            return response.StatusCode;
+            return response?.StatusCode ?? HttpStatusCode.Unused;
         }
 
         public async Task<HttpStatusCode> Put(string url, string data, CancellationToken token)
@@ -199,7 +199,7 @@ namespace Ace.Api.Services
                 return HttpStatusCode.Unused;
             }
 
-            return response.StatusCode;
+            return response?.StatusCode ?? HttpStatusCode.Unused;
         }
 
         private static async Task<TResult> HandleResponse<TResult>(HttpResponseMessage response) where TResult : class

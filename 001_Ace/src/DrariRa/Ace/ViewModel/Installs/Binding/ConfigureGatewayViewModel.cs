@@ -242,7 +242,7 @@ namespace Ace.ViewModel.Install
             var batteries = CurrentCabinet.Batteries.Where(x => !x.AddedWithWarning)
                 .ToList();
 
-            if (!batteries.Any())
+            if (!batteries.Any(x => x.InstallStatus == InstallStatus.Installed))
             {
                 await _pageDialogService.DisplayAlertAsync(LanguageHelper.Get(LanguageKeys.ConfigureGateway.CabinetErrorTitle),
                     LanguageHelper.Get(LanguageKeys.ConfigureGateway.CabinetErrorBody),
