@@ -223,6 +223,7 @@ namespace Ace.Ble.Operation.Gateway
 				{
 					ConnectionStateDisposable?.Dispose();
 					Disconnect(gateway);
+					gateway = null;
 					observer.OnCompleted();
 					break;
 				}
