@@ -27,30 +27,30 @@ namespace Ace.Ble.Operation.Gateway
 		{
 			LogWriter?.Log("Connect");
 
-			var r = await DeviceManager.ConnectGateway(
+			var connectResult = await DeviceManager.ConnectGateway(
 					macAddress,
 					cancellationToken);
 
-			if (r == null)
+			if (connectResult == null)
 			{
 				throw new ConnectionFailedException();
 			}
 
-			if (!r.Success)
+			if (!connectResult.Success)
 			{
-				return new Tuple<GatewayResult, IGateway>(new GatewayResult(r.Error), null);
+				return new Tuple<GatewayResult, IGateway>(new GatewayResult(connectResult.Error), null);
 			}
 
-			var initResult = await r.Data.Init(cancellationToken);
+			var initResult = await connectResult.Data.Init(cancellationToken);
 
 			if (initResult == null)
 			{
-				Disconnect(r);
+				Disconnect(connectResult);
 				return new Tuple<GatewayResult, IGateway>(new GatewayResult(false), null);
 			}
 			else if (!initResult.Success)
 			{
-				Disconnect(r);
+				Disconnect(connectResult);
 				return new Tuple<GatewayResult, IGateway>(new GatewayResult(initResult.Error), null);
 			}
 
@@ -58,29 +58,29 @@ namespace Ace.Ble.Operation.Gateway
 
 			try
 			{
-				authenticationResult = await r.Data.Authenticate(serialNumber, cancellationToken);
+				authenticationResult = await connectResult.Data.Authenticate(serialNumber, cancellationToken);
 			}
 			catch (Exception e)
 			{
-				Disconnect(r);
+				Disconnect(connectResult);
 				LogWriter?.Log("Authentication failed", e, LogLevel.Error);
 				return new Tuple<GatewayResult, IGateway>(new GatewayResult(false), null);
 			}
 
 			if (authenticationResult == null)
 			{
-				Disconnect(r);
+				Disconnect(connectResult);
 				LogWriter?.Log("Authentication failed", LogLevel.Error);
 				return new Tuple<GatewayResult, IGateway>(new GatewayResult(false), null);
 			}
 			else if (!authenticationResult.Success)
 			{
-				Disconnect(r);
+				Disconnect(connectResult);
 				LogWriter?.Log("Authentication failed", LogLevel.Error);
 				return new Tuple<GatewayResult, IGateway>(new GatewayResult(false, authenticationResult.Packet), null);
 			}
 
-			return new Tuple<GatewayResult, IGateway>(authenticationResult, r.Data);
+			return new Tuple<GatewayResult, IGateway>(authenticationResult, connectResult.Data);
 		}
 
 		private void Disconnect(Result<IGateway> result)
