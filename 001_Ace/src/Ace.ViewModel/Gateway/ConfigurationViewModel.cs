@@ -339,11 +339,11 @@ namespace Ace.ViewModel.Gateway
             {
                 foreach (var battByteMacAddress in gatewayConfigurationProgress.ConfiguredBattBytes)
                 {
-                    var x2 = BatteryInfos.FirstOrDefault(x => x.Battery?.MacAddress == battByteMacAddress);
-                    if (x2 != null)
+                    var batteryInfo = BatteryInfos.FirstOrDefault(x => x.Battery?.MacAddress == battByteMacAddress);
+                    if (batteryInfo != null)
                     {
-                        x2.Battery.ConfirmedGatewayConnection = true;
-                        x2.SlotViewModel.Status = GatewayBatterySlotStatusTypes.Connected;
+                        batteryInfo.Battery.ConfirmedGatewayConnection = true;
+                        batteryInfo.SlotViewModel.Status = GatewayBatterySlotStatusTypes.Connected;
                     }
                 }
             }
