@@ -268,7 +268,7 @@ namespace Ace.ViewModel.Report
             if (_returnToStartPage)
             {
                 CanNavigate = false;
-                await NavigationService.NavigateAsync($"/{"BaseNavigationPage"}/{"StartPage"}");
+                await NavigationService.NavigateAsync($"/{Constants.BaseNavigationPage}/{Constants.StartPage}");
                 CanNavigate = true;
             }
             else
