@@ -101,14 +101,14 @@ namespace Ace.ViewModel.Report
             if (_report.Site.Status != SiteStatusTypes.Uploaded)
             {
                 var siteReport = _reportService.CreateSiteReport(_report.Site, _report.Site.Id);
-                var xmlString = _reportService.GenerateReport(siteReport);
-                LogWriter.Log(xmlString, LogLevel.Debug);
+                var reportJson = _reportService.GenerateReport(siteReport);
+                LogWriter.Log(reportJson, LogLevel.Debug);
 
                 timeOutCancellationSource.CancelAfter(timeout);
 
                 try
                 {
-                    var updloadResult = await _cloudService.UploadReport(_report.AuthCode, xmlString, timeOutCancellationSource.Token);
+                    var updloadResult = await _cloudService.UploadReport(_report.AuthCode, reportJson, timeOutCancellationSource.Token);
 
                     // If invalid token, navigate to Pin Code
                     if (updloadResult.Item3 == HttpStatusCode.Unauthorized)
