@@ -120,8 +120,7 @@ namespace Ace.Api.Services
     /// <returns>System.String.</returns>
     public string GenerateReport(Site site)
     {
-      var result = JsonConvert.SerializeObject(site, JsonSettings);
-      return result;
+      return JsonConvert.SerializeObject(site, JsonSettings);
     }
 
     public JsonSerializerSettings JsonSettings => new JsonSerializerSettings
@@ -136,8 +135,7 @@ namespace Ace.Api.Services
 
     public Ace.Model.Site GenerateSite(Site site)
     {
-      var result = CreateSiteLocalDto(site);
-      return result;
+      return CreateSiteLocalDto(site);
     }
 
     public Model.Site CreateSiteLocalDto(Site site)
