@@ -41,8 +41,8 @@ namespace Ace.Common.Validation
 			try
 			{
 				
-				var mu = _validationExpression.Compile();
-				IsValid = mu(Value);
+				var validation = _validationExpression.Compile();
+				IsValid = validation(Value);
 			}
 			catch (Exception)
 			{
