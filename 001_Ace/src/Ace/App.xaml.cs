@@ -182,10 +182,10 @@ namespace Ace
 			}
 		}
 
-		private void HandleMode(Mode install, string[] segments)
+		private void HandleMode(Mode mode, string[] segments)
 		{
 			var site = GetSegment(segments, 0);
-			var modeInfo = new ModeInfoPayload(install, site);
+			var modeInfo = new ModeInfoPayload(mode, site);
 			NavigationService.NavigateAsync(string.Format("/{0}/{1}", nameof(BaseNavigationPage), nameof(StartPage)), modeInfo);
 		}
         
