@@ -21,8 +21,7 @@ namespace Ace.Common
 
             return ImageSource.FromStream(() =>
             {
-                var stream = fileSystem.OpenFile(PhotoLocalFilename(id), StorageLocation.Documents, FileMode.Read);
-                return stream;
+                return fileSystem.OpenFile(PhotoLocalFilename(id), StorageLocation.Documents, FileMode.Read);
             });
         }
 
