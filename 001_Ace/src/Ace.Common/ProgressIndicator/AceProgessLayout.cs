@@ -38,8 +38,7 @@ namespace Ace.Common.ProgressIndicator
                 var step = child as AceProgressStep;
                 if (step != null)
                 {
-                    var progressStep = step;
-                    var left = (StepSize/2) + (gap*progressStep.StepIndex);
+                    var left = (StepSize/2) + (gap*step.StepIndex);
                     var top = (height - StepSize)/2 + y;
 
                     rect = new Rectangle(left, top, StepSize, StepSize);
