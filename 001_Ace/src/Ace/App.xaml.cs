@@ -184,20 +184,20 @@ namespace Ace
 
 		private void HandleMode(Mode mode, string[] segments)
 		{
-			var site = GetSegment(segments, 0);
-			var modeInfo = new ModeInfoPayload(mode, site);
+			var pinCode = GetSegment(segments, 0);
+			var modeInfo = new ModeInfoPayload(mode, pinCode);
 			NavigationService.NavigateAsync(string.Format("/{0}/{1}", nameof(BaseNavigationPage), nameof(StartPage)), modeInfo);
 		}
         
         private static string GetSegment(string[] segments, int index)
         {
-            string audit = null;
+            string segment = null;
             if (segments != null && segments.Length > index)
             {
-                audit = segments[index];
+                segment = segments[index];
             }
 
-            return audit;
+            return segment;
         }
 
         private void InitLanguages()
