@@ -39,7 +39,6 @@ namespace Ace.ViewModel.Start
             _pageDialogService = pageDialogService;
             _languageHelper = languageHelper;
 
-            var battByteServiceObject = battByteService;
             InstallCommand = new DelegateCommand(() => DisplayLogin(Mode.Install))
                 .ObservesCanExecute(() => CanNavigate);
 
@@ -58,8 +57,8 @@ namespace Ace.ViewModel.Start
             SettingsCommand = new DelegateCommand(DisplaySettings)
                 .ObservesCanExecute(() => CanNavigate);
 
-            _centralDisposable = battByteServiceObject.CentralStateChanged.Subscribe(state => _latestCentralManagerState = state);
-            _peripheralDisposable = battByteServiceObject.PeripheralStateChanged.Subscribe(state => _latestPeripheralManagerState = state);
+            _centralDisposable = battByteService.CentralStateChanged.Subscribe(state => _latestCentralManagerState = state);
+            _peripheralDisposable = battByteService.PeripheralStateChanged.Subscribe(state => _latestPeripheralManagerState = state);
             _applicationResumedSubscriptionToken = eventAggregator.GetEvent<OnApplicationResumedEvent>().Subscribe(OnApplicationResumed);
         }
 
