@@ -284,12 +284,12 @@ namespace Ace.ViewModel.Install
                     }
                 });
 
-            var batteryId = CurrentCabinet == CurrentPowerDomain.Cabinets.First() &&
+            var clearConfig = CurrentCabinet == CurrentPowerDomain.Cabinets.First() &&
                             CurrentSite.ReportType == ReportType.Install;
 
             var payload = new GatewayConfigurationPayload(CurrentPowerDomain.GatewayMacAddress,
                 CurrentPowerDomain.GatewaySerialNumber, CurrentCabinet.BatteriesPerShelf, CurrentCabinet.Shelves,
-                batteryId,
+                clearConfig,
                 CurrentCabinet.BatteriesPerString, CurrentCabinet.Strings)
             {
                 Batteries = batteries
