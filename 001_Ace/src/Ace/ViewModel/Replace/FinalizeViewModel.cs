@@ -81,13 +81,13 @@ namespace Ace.ViewModel.Replace
 		{
 			var items = new ObservableCollection<Item>();
 
-		    Item siteItem = new Item(setupPayload.Site.Name, false, 0);
+		    Item siteItem = new Item(setupPayload.Site.Name, false, Item.TableID.Site);
 
 			items.Add(siteItem);
 
 			foreach (var powerDomain in setupPayload.Site.PowerDomains)
 			{
-				var powerDomainItem = new Item(powerDomain.Name, powerDomain.GatewayMacAddress == null, 1);
+				var powerDomainItem = new Item(powerDomain.Name, powerDomain.GatewayMacAddress == null, Item.TableID.PowerDomain);
 
                 items.Add(powerDomainItem);
 
@@ -98,8 +98,8 @@ namespace Ace.ViewModel.Replace
 				    bool batteriesNotConfigured = batteries.Any(x => x.AddedWithWarning);
 				    bool batteriesNotConfirmed = batteries.Any(x => !x.ConfirmedGatewayConnection && x.InstallStatus == InstallStatus.Installed);
 
-				    Item cabinetItem = new Item(cabinet.Name, false, 2);
-                    Item batteriesItem = new Item(AceViews.InstallBatteries.Title, batteriesNotConfirmed || batteriesNotConfigured, 3);
+				    Item cabinetItem = new Item(cabinet.Name, false, Item.TableID.Cabinet);
+                    Item batteriesItem = new Item(AceViews.InstallBatteries.Title, batteriesNotConfirmed || batteriesNotConfigured, Item.TableID.CabinetComponent);
 
 				    if (batteriesNotConfigured)
 				    {
@@ -111,7 +111,7 @@ namespace Ace.ViewModel.Replace
 				        batteriesItem.Warnings.Add("Batteries not confirmed by gateway");
 				    }
 
-					Item config = new Item("Gateway Configuration", !cabinet.GatewayConfigured, 3);
+					Item config = new Item("Gateway Configuration", !cabinet.GatewayConfigured, Item.TableID.CabinetComponent);
 
 				    if (!cabinet.GatewayConfigured)
 				    {
