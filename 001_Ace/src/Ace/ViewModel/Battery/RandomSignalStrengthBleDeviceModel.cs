@@ -22,8 +22,7 @@ namespace Ace.ViewModel.Battery
 				.ObserveOn(SynchronizationContext.Current)
 				.Subscribe(i =>
 				{
-					var d = i / 5d;
-					SignalStrength = d;
+					SignalStrength = i / 5d;
 				});
 
 			if (random.Next(2) == 1)

@@ -224,8 +224,7 @@ namespace Ace.ViewModel.Check
 				battByteResult = await _battByteService.GetBattByteData(MacAddress, SerialNumber, _cancellationTokenSource.Token);
 				if (!battByteResult.Success && !cancellationTokenSource.IsCancellationRequested)
 				{
-					var result = await _pageDialogService.DisplayAlertAsync("Error fetching data", $"Could no fetch data {battByteResult.Error}", "Try again", "Cancel");
-					tryAgain = result;
+					tryAgain = await _pageDialogService.DisplayAlertAsync("Error fetching data", $"Could no fetch data {battByteResult.Error}", "Try again", "Cancel");
 				}
 			} while (tryAgain);
 
