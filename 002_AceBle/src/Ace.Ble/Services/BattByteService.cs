@@ -700,10 +700,10 @@ namespace Ace.Ble.Services
             return readUptimeResult;
         }
 
-        private void LogUnhandledException(string connnectionFailed, Exception e,
+        private void LogUnhandledException(string message, Exception e,
                                            BattByteConfigurationOperation battByteConfigurationOperation = null)
         {
-            _logWriter.Log(connnectionFailed, e, LogLevel.Error);
+            _logWriter.Log(message, e, LogLevel.Error);
             battByteConfigurationOperation?.Errors.Add(ErrorCode.UnhandledException.ToError());
         }
         
