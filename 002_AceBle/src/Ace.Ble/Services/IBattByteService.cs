@@ -28,7 +28,7 @@ namespace Ace.Ble.Services
 
         IObservable<IDevice> FindBattBytes();
 
-        Task<Result<double>> GetBattByteOcv(string macAddress, CancellationToken none);
+        Task<Result<double>> GetBattByteOcv(string macAddress, CancellationToken cancellationToken);
 
         CancellationTokenSource ConfigureBattBytesAsync();
 
