@@ -44,7 +44,7 @@ namespace Ace.Ble.Check
             _deviceUpdatedSubject.OnNext(currentDevice);
         }
 
-        public void Error(Exception any)
+        public void Error(Exception exception)
         {
         }
 

@@ -6,7 +6,7 @@ namespace Ace.Ble.Check
     public interface ICheckStateContext : IStateContext
     {
         void UpdateDevice(ICheckDevice checkDevice);
-        void Error(Exception any);
+        void Error(Exception exception);
         void StateComplete(IState state);
         void Start();
         void Stop();
