@@ -85,18 +85,6 @@ namespace Ace.ViewModel.Install
                 Batteries = CreateCabinetMatrix(CurrentCabinet.Shelves, CurrentCabinet.BatteriesPerShelf);
                 UpdateMatrix(CurrentCabinet.Batteries);
 
-                foreach (var battery in CurrentCabinet.Batteries.Where(x => x.InstallStatus == InstallStatus.InProgress))
-                {
-                    var configInfo = new ConfigurationInfo(battery.MacAddress,
-                        battery.SerialNumber,
-                        battery.ShelfNumber,
-                        battery.PositionOnShelf,
-                        battery.StringNumber,
-                        battery.PositionInString);
-
-                    BattByteService?.AddBattByteConfiguration(configInfo);
-                }
-
                 StartBackgroundConfiguration();
             }
         }
@@ -174,7 +162,7 @@ namespace Ace.ViewModel.Install
 
         private void StartBackgroundConfiguration()
         {
-            // stopped (paused, Bluetooth off): the queue was cleared, so the batteries still in progress go back in it
+            // not running (first start, or stopped by a pause or Bluetooth off, which cleared the queue): the batteries still in progress go in it
             if (_backgroundConfigurationCancellationTokenSource == null && CurrentCabinet != null)
             {
                 foreach (var battery in CurrentCabinet.Batteries.Where(x => x.InstallStatus == InstallStatus.InProgress))
